@@ -1,30 +1,143 @@
-// Part of the Aspose.Email stand-in (not the real library): an Outlook item read from the PST.
+// Part of the Aspose.Email stand-in (not the real library): an Outlook item read from the PST through libpff,
+// saved as an Outlook .msg through MsgKit.
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using Aspose.Email.Outlook.Pst;
 
 namespace Aspose.Email.Outlook
 {
-    public class MapiMessage
+    public interface IMapiMessageItem
     {
-        public string Subject { get { throw new NotSupportedException(); } }
-        public string BodyHtml { get { throw new NotSupportedException(); } }
-        public string SenderEmailAddress { get { throw new NotSupportedException(); } }
-        public string DisplayTo { get { throw new NotSupportedException(); } }
-        public string MessageClass { get { throw new NotSupportedException(); } }
-        public DateTime DeliveryTime { get { throw new NotSupportedException(); } }
+    }
+
+    public class MapiMessage : IMapiMessageItem
+    {
+        internal readonly IntPtr item;
+
+        internal MapiMessage(IntPtr item)
+        {
+            this.item = item;
+        }
+
+        public string Subject
+        {
+            get { return Pff.String(item, 0, 0x0037); }
+        }
+
+        // The HTML body; a message without one gets its text body as HTML.
+        public string BodyHtml
+        {
+            get
+            {
+                string html = Html;
+                if (html != null || Body == null) return html;
+                return "<html><body><pre>" + WebUtility.HtmlEncode(Body) + "</pre></body></html>";
+            }
+        }
+
+        public string SenderEmailAddress
+        {
+            get { return Pff.String(item, 0, 0x0C1F); }
+        }
+
+        public string DisplayTo
+        {
+            get { return Pff.String(item, 0, 0x0E04) ?? ""; }
+        }
+
+        public string MessageClass
+        {
+            get { return Pff.String(item, 0, 0x001A); }
+        }
+
+        public DateTime DeliveryTime
+        {
+            get { return Pff.Time(item, 0, 0x0E06) ?? Pff.Time(item, 0, 0x0039) ?? DateTime.MinValue; }
+        }
+
+        internal string SenderName
+        {
+            get { return Pff.String(item, 0, 0x0C1A); }
+        }
+
+        internal string Body
+        {
+            get { return Pff.String(item, 0, 0x1000); }
+        }
+
+        // PidTagHtml is bytes in the message's internet code page (PidTagInternetCodepage), UTF-8 when unset.
+        internal string Html
+        {
+            get
+            {
+                byte[] html = Pff.Value(item, 0, 0x1013, out uint type);
+                if (html == null) return null;
+                return Encoding.GetEncoding(Pff.Int32(item, 0, 0x3FDE) ?? 65001).GetString(html).TrimEnd('\0');
+            }
+        }
+
+        // Recipients: display name, address and PidTagRecipientType (1 To, 2 Cc, 3 Bcc).
+        internal List<Tuple<string, string, int>> Recipients
+        {
+            get
+            {
+                List<Tuple<string, string, int>> recipients = new List<Tuple<string, string, int>>();
+                IntPtr table = Pff.Recipients(item);
+                if (table == IntPtr.Zero) return recipients;
+                int count = Pff.RecordSets(table);
+                for (int i = 0; i < count; i++)
+                {
+                    recipients.Add(Tuple.Create(Pff.String(table, i, 0x3001), Pff.String(table, i, 0x39FE) ?? Pff.String(table, i, 0x3003),
+                        Pff.Int32(table, i, 0x0C15) ?? 1));
+                }
+                return recipients;
+            }
+        }
+
+        internal MapiAttachmentCollection Attachments
+        {
+            get
+            {
+                MapiAttachmentCollection attachments = new MapiAttachmentCollection();
+                int count = Pff.AttachmentCount(item);
+                for (int i = 0; i < count; i++)
+                {
+                    IntPtr attachment = Pff.Attachment(item, i);
+                    attachments.Add(new MapiAttachment(Pff.String(attachment, 0, 0x3707) ?? Pff.String(attachment, 0, 0x3704),
+                        Pff.AttachmentData(attachment)));
+                }
+                return attachments;
+            }
+        }
 
         public void Save(string path)
         {
-            throw new NotSupportedException();
+            using (MsgKit.Email msg = new MsgKit.Email(new MsgKit.Sender(SenderEmailAddress ?? "", SenderName ?? ""), Subject ?? ""))
+            {
+                foreach (Tuple<string, string, int> recipient in Recipients)
+                {
+                    if (recipient.Item3 == 2) msg.Recipients.AddCc(recipient.Item2, recipient.Item1);
+                    else if (recipient.Item3 == 3) msg.Recipients.AddBcc(recipient.Item2, recipient.Item1);
+                    else msg.Recipients.AddTo(recipient.Item2, recipient.Item1);
+                }
+                msg.BodyText = Body;
+                msg.BodyHtml = Html;
+                msg.SentOn = DeliveryTime;
+                foreach (MapiAttachment attachment in Attachments)
+                {
+                    msg.Attachments.Add(new MemoryStream(attachment.data), attachment.LongFileName);
+                }
+                msg.Save(path);
+            }
         }
 
         public IMapiMessageItem ToMapiMessageItem()
         {
             throw new NotSupportedException();
         }
-    }
-
-    public interface IMapiMessageItem
-    {
     }
 
     public enum ContactSaveFormat
@@ -59,7 +172,15 @@ namespace Aspose.Email.Outlook
 
     public class MapiAttachment
     {
-        public string LongFileName { get { throw new NotSupportedException(); } }
+        internal readonly byte[] data;
+
+        internal MapiAttachment(string longFileName, byte[] data)
+        {
+            LongFileName = longFileName;
+            this.data = data;
+        }
+
+        public string LongFileName { get; }
 
         public void Save(string path)
         {
@@ -67,7 +188,7 @@ namespace Aspose.Email.Outlook
         }
     }
 
-    public class MapiAttachmentCollection : System.Collections.Generic.List<MapiAttachment>
+    public class MapiAttachmentCollection : List<MapiAttachment>
     {
     }
 

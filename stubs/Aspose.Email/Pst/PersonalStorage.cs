@@ -36,7 +36,7 @@ namespace Aspose.Email.Outlook.Pst
 
         public MapiMessage ExtractMessage(byte[] entryId)
         {
-            throw new NotSupportedException();
+            return new MapiMessage(Pff.ItemById(file, BitConverter.ToUInt32(entryId, 0)));
         }
 
         public MapiAttachmentCollection ExtractAttachments(MessageInfo messageInfo)
