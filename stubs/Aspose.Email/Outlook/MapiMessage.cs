@@ -134,39 +134,13 @@ namespace Aspose.Email.Outlook
             }
         }
 
+        // A contact or an appointment as such; any other item as it is.
         public IMapiMessageItem ToMapiMessageItem()
         {
-            throw new NotSupportedException();
-        }
-    }
-
-    public enum ContactSaveFormat
-    {
-        VCard
-    }
-
-    public class MapiContactNameInfo
-    {
-        public string DisplayName { get { throw new NotSupportedException(); } }
-    }
-
-    public class MapiContact : IMapiMessageItem
-    {
-        public MapiContactNameInfo NameInfo { get { throw new NotSupportedException(); } }
-
-        public void Save(string path, ContactSaveFormat format)
-        {
-            throw new NotSupportedException();
-        }
-    }
-
-    public class MapiCalendar : IMapiMessageItem
-    {
-        public string Subject { get { throw new NotSupportedException(); } }
-
-        public void Save(string path, Aspose.Email.Mail.AppointmentSaveFormat format)
-        {
-            throw new NotSupportedException();
+            string messageClass = MessageClass ?? "";
+            if (messageClass.StartsWith("IPM.Contact")) return new MapiContact(item);
+            if (messageClass.StartsWith("IPM.Appointment")) return new MapiCalendar(item);
+            return this;
         }
     }
 
