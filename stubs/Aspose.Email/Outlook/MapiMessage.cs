@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
+using Aspose.Email.Mail;
 using Aspose.Email.Outlook.Pst;
 
 namespace Aspose.Email.Outlook
@@ -168,9 +169,22 @@ namespace Aspose.Email.Outlook
 
     public class MailMessageInterpretor
     {
-        public Aspose.Email.Mail.MailMessage Interpret(MapiMessage message)
+        // The item as a mail message: sender, recipients, subject, date, text and HTML body, attachments.
+        public MailMessage Interpret(MapiMessage message)
         {
-            throw new NotSupportedException();
+            MailMessage mail = new MailMessage();
+            mail.Subject = message.Subject;
+            mail.From = string.IsNullOrEmpty(message.SenderEmailAddress) ? null : new MailAddress(message.SenderEmailAddress, message.SenderName);
+            foreach (Tuple<string, string, int> recipient in message.Recipients)
+            {
+                if (recipient.Item3 != 3) (recipient.Item3 == 2 ? mail.CC : mail.To).Add(new MailAddress(recipient.Item2, recipient.Item1));
+            }
+            mail.Date = message.DeliveryTime;
+            mail.TextBody = message.Body;
+            mail.HtmlBody = message.Html;
+            mail.IsBodyHtml = mail.HtmlBody != null;
+            mail.Attachments.AddRange(message.Attachments);
+            return mail;
         }
     }
 
@@ -180,7 +194,7 @@ namespace Aspose.Email.Outlook
 
         public MailMessageInterpretor GetIntepretor(string messageClass)
         {
-            throw new NotSupportedException();
+            return new MailMessageInterpretor();
         }
     }
 }
