@@ -3159,7 +3159,8 @@ namespace OutlookExport
             string[] files = Directory.GetFiles(path1, "*.pdf");
             if (files.Count() == 0) return;
             Document document = new Document();
-            PdfCopy copy = new PdfCopy(document, new FileStream(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\" + f_name + ".pdf", FileMode.Create));
+            FileStream merged = new FileStream(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\" + f_name + ".pdf", FileMode.Create);
+            PdfCopy copy = new PdfCopy(document, merged);
             if (copy == null)
                 return;
 
@@ -3182,6 +3183,7 @@ namespace OutlookExport
                 }
                 copy.Close();
                 document.Close();
+                merged.Close();
             }
             catch (Exception ex)
             {

@@ -159,7 +159,7 @@ namespace Aspose.Email.Outlook
 
         public void Save(string path)
         {
-            throw new NotSupportedException();
+            File.WriteAllBytes(path, data);
         }
     }
 

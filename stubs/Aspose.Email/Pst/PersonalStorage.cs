@@ -41,7 +41,7 @@ namespace Aspose.Email.Outlook.Pst
 
         public MapiAttachmentCollection ExtractAttachments(MessageInfo messageInfo)
         {
-            throw new NotSupportedException();
+            return ExtractMessage(messageInfo).Attachments;
         }
     }
 

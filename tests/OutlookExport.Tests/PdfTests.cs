@@ -1,0 +1,89 @@
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace OutlookExport.Tests
+{
+    public class PdfTests
+    {
+        const string Spec = @"{""folders"": [
+            {""name"": ""Inbox"", ""messages"": [
+              {""subject"": ""Quarterly report"", ""from_name"": ""Ann Lee"", ""from"": ""ann@example.com"", ""to"": [{""name"": ""Bob Day"", ""email"": ""bob@example.com""}],
+               ""date"": ""2026-11-02T09:30:00Z"", ""body"": ""Figures attached."", ""html"": ""<html><body><p>Figures attached for Q3.</p></body></html>"",
+               ""attachments"": [{""name"": ""report.csv"", ""text"": ""q,total\n3,42\n""}, {""name"": ""fwd.msg"", ""text"": ""x""}]},
+              {""subject"": ""Lunch"", ""from"": ""dee@example.com"", ""to"": [{""name"": ""Bob Day"", ""email"": ""bob@example.com""}], ""body"": ""Lunch at noon?"", ""attachments"": [{""name"": ""menu.txt"", ""text"": ""soup""}]}]}]}";
+
+        public PdfTests()
+        {
+            Aspose.Email.License.TestsBeginBehindCheck = true;
+        }
+
+        static string Run(string tool, string arguments)
+        {
+            ProcessStartInfo start = new ProcessStartInfo(tool, arguments);
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            using (Process process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
+        // The bytes of the PDF's first embedded file, saved by pdfdetach.
+        static string Embedded(string pdf)
+        {
+            string saved = pdf + ".embedded";
+            Run("pdfdetach", "-save 1 -o \"" + saved + "\" \"" + pdf + "\"");
+            return File.ReadAllText(saved);
+        }
+
+        [Fact]
+        public void Create_html_writes_a_pdf_per_message_with_its_attachment_embedded()
+        {
+            string output = Pst.Start(Pst.Write(Spec), "PDF");
+            Convertion.create_html();
+            string pdf = Path.Combine(output, "Inbox", "Quarterly report.pdf");
+            string text = Run("pdftotext", "-raw \"" + pdf + "\" -");
+            Assert.Contains("This pdf contains attachments", text);
+            Assert.Contains("Quarterly report", text);
+            Assert.Contains("ann@example.com", text);
+            Assert.Contains("Figures attached for Q3.", text);
+            Assert.Contains("1 embedded files", Run("pdfdetach", "-list \"" + pdf + "\""));
+            Assert.Equal("q,total\n3,42\n", Embedded(pdf));
+            string lunch = Path.Combine(output, "Inbox", "Lunch.pdf");
+            Assert.Contains("Lunch at noon?", Run("pdftotext", "-raw \"" + lunch + "\" -"));
+            Assert.Equal("soup", Embedded(lunch));
+        }
+
+        [Fact]
+        public void Attachments_option_saves_them_in_a_folder_and_embeds_nothing()
+        {
+            string output = Pst.Start(Pst.Write(Spec), "PDF", attachments: true);
+            Convertion.create_html();
+            Assert.Equal("q,total\n3,42\n", File.ReadAllText(Path.Combine(output, "Attachments", "report.csv")));
+            Assert.Equal(new[] { "menu.txt", "report.csv" }, Directory.GetFiles(Path.Combine(output, "Attachments")).Select(Path.GetFileName).OrderBy(n => n).ToArray());
+            Assert.Contains("0 embedded files", Run("pdfdetach", "-list \"" + Path.Combine(output, "Inbox", "Quarterly report.pdf") + "\""));
+        }
+
+        [Fact]
+        public void Merge_option_makes_one_pdf_per_folder_with_its_attachments()
+        {
+            string output = Pst.Start(Pst.Write(Spec), "PDF", merge: true);
+            Convertion.create_html();
+            string pdf = Path.Combine(output, "Inbox.pdf");
+            Assert.Contains("Pages:           2", Run("pdfinfo", "\"" + pdf + "\""));
+            string text = Run("pdftotext", "-raw \"" + pdf + "\" -");
+            Assert.Contains("Figures attached for Q3.", text);
+            Assert.Contains("Lunch at noon?", text);
+            string embedded = Run("pdfdetach", "-list \"" + pdf + "\"");
+            Assert.Contains("2 embedded files", embedded);
+            Assert.Contains("Quarterly report of report.csv", embedded);
+            Assert.Contains("Lunch of menu.txt", embedded);
+            Assert.False(Directory.Exists(Path.Combine(output, "Inbox")));
+            Assert.False(Directory.Exists(Path.Combine(output, "Attachments")));
+        }
+    }
+}
