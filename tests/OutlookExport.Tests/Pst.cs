@@ -7,8 +7,6 @@ namespace OutlookExport.Tests
     // Writes a PST from a JSON spec with ../shared/mkpst.py and sets global_var as the start does.
     static class Pst
     {
-        static readonly object running = new object();
-
         public static string Write(string json)
         {
             string dir = Path.Combine(Path.GetTempPath(), "oe-" + Guid.NewGuid().ToString("N"));
