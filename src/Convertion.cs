@@ -3223,6 +3223,15 @@ namespace OutlookExport
                     cb1.AddTemplate(page, 1.0F, 0, 0, 1.0F, 0, 0);
             }
 
+            // Embed again the files the rewritten PDF already holds: imported pages don't carry them
+            PdfDictionary names = reader.Catalog.GetAsDict(PdfName.Names);
+            if (names != null && names.GetAsDict(PdfName.Embeddedfiles) != null)
+                foreach (PdfObject embedded in PdfNameTree.ReadTree(names.GetAsDict(PdfName.Embeddedfiles)).Values)
+                {
+                    PdfDictionary spec = (PdfDictionary)PdfReader.GetPdfObject(embedded);
+                    string name = spec.GetAsString(PdfName.F).ToUnicodeString();
+                    writer.AddFileAttachment(PdfFileSpecification.FileEmbedded(writer, name, name, PdfReader.GetStreamBytes((PrStream)spec.GetAsDict(PdfName.EF).GetAsStream(PdfName.F))));
+                }
             PdfFileSpecification fileSpec = PdfFileSpecification.FileEmbedded(writer, file_name, file_name, null);
             writer.AddFileAttachment(fileSpec);
 

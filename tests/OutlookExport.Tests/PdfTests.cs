@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -11,7 +12,7 @@ namespace OutlookExport.Tests
             {""name"": ""Inbox"", ""messages"": [
               {""subject"": ""Quarterly report"", ""from_name"": ""Ann Lee"", ""from"": ""ann@example.com"", ""to"": [{""name"": ""Bob Day"", ""email"": ""bob@example.com""}],
                ""date"": ""2026-11-02T09:30:00Z"", ""body"": ""Figures attached."", ""html"": ""<html><body><p>Figures attached for Q3.</p></body></html>"",
-               ""attachments"": [{""name"": ""report.csv"", ""text"": ""q,total\n3,42\n""}, {""name"": ""fwd.msg"", ""text"": ""x""}]},
+               ""attachments"": [{""name"": ""report.csv"", ""text"": ""q,total\n3,42\n""}, {""name"": ""logo.bin"", ""text"": ""GIF89a""}, {""name"": ""fwd.msg"", ""text"": ""x""}]},
               {""subject"": ""Lunch"", ""from"": ""dee@example.com"", ""to"": [{""name"": ""Bob Day"", ""email"": ""bob@example.com""}], ""body"": ""Lunch at noon?"", ""attachments"": [{""name"": ""menu.txt"", ""text"": ""soup""}]}]}]}";
 
         public PdfTests()
@@ -32,11 +33,11 @@ namespace OutlookExport.Tests
             }
         }
 
-        // The bytes of the PDF's first embedded file, saved by pdfdetach.
-        static string Embedded(string pdf)
+        // The bytes of the PDF's embedded file number n, saved by pdfdetach.
+        static string Embedded(string pdf, int n = 1)
         {
-            string saved = pdf + ".embedded";
-            Run("pdfdetach", "-save 1 -o \"" + saved + "\" \"" + pdf + "\"");
+            string saved = pdf + ".embedded" + n;
+            Run("pdfdetach", "-save " + n + " -o \"" + saved + "\" \"" + pdf + "\"");
             return File.ReadAllText(saved);
         }
 
@@ -51,8 +52,8 @@ namespace OutlookExport.Tests
             Assert.Contains("Quarterly report", text);
             Assert.Contains("ann@example.com", text);
             Assert.Contains("Figures attached for Q3.", text);
-            Assert.Contains("1 embedded files", Run("pdfdetach", "-list \"" + pdf + "\""));
-            Assert.Equal("q,total\n3,42\n", Embedded(pdf));
+            Assert.Contains("2 embedded files", Run("pdfdetach", "-list \"" + pdf + "\""));
+            Assert.Equal(new[] { "GIF89a", "q,total\n3,42\n" }, new[] { Embedded(pdf, 1), Embedded(pdf, 2) }.OrderBy(bytes => bytes, StringComparer.Ordinal).ToArray());
             string lunch = Path.Combine(output, "Inbox", "Lunch.pdf");
             Assert.Contains("Lunch at noon?", Run("pdftotext", "-raw \"" + lunch + "\" -"));
             Assert.Equal("soup", Embedded(lunch));
@@ -64,7 +65,7 @@ namespace OutlookExport.Tests
             string output = Pst.Start(Pst.Write(Spec), "PDF", attachments: true);
             Convertion.create_html();
             Assert.Equal("q,total\n3,42\n", File.ReadAllText(Path.Combine(output, "Attachments", "report.csv")));
-            Assert.Equal(new[] { "menu.txt", "report.csv" }, Directory.GetFiles(Path.Combine(output, "Attachments")).Select(Path.GetFileName).OrderBy(n => n).ToArray());
+            Assert.Equal(new[] { "logo.bin", "menu.txt", "report.csv" }, Directory.GetFiles(Path.Combine(output, "Attachments")).Select(Path.GetFileName).OrderBy(n => n).ToArray());
             Assert.Contains("0 embedded files", Run("pdfdetach", "-list \"" + Path.Combine(output, "Inbox", "Quarterly report.pdf") + "\""));
         }
 
@@ -79,7 +80,7 @@ namespace OutlookExport.Tests
             Assert.Contains("Figures attached for Q3.", text);
             Assert.Contains("Lunch at noon?", text);
             string embedded = Run("pdfdetach", "-list \"" + pdf + "\"");
-            Assert.Contains("2 embedded files", embedded);
+            Assert.Contains("3 embedded files", embedded);
             Assert.Contains("Quarterly report of report.csv", embedded);
             Assert.Contains("Lunch of menu.txt", embedded);
             Assert.False(Directory.Exists(Path.Combine(output, "Inbox")));
