@@ -16,7 +16,7 @@ namespace OutlookExport
             }
             global_var.pst_path = args[0];
             global_var.pst_name = Path.GetFileNameWithoutExtension(args[0]);
-            global_var.output = args[1];
+            global_var.output = Path.GetFullPath(args[1]);
             global_var.cnvr_format = args[2].ToUpperInvariant();
             global_var.del_emails = "All";
             for (int i = 3; i < args.Length; i++)
