@@ -25,7 +25,7 @@ namespace OutlookExport
             {                
                 Aspose.Email.License l = new Aspose.Email.License();
                 l.SetLicense("Aspose.Email.lic");
-                PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
+                using PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
                 FolderInfoCollection folderInfoCollection = pst.RootFolder.GetSubFolders();
                 int cnt = 0;
                 foreach (FolderInfo folderInfo in folderInfoCollection)
@@ -33,7 +33,8 @@ namespace OutlookExport
                     if (folderInfo.DisplayName == "Inbox") { cnt += folderInfo.ContentCount; }
                     else if (folderInfo.DisplayName == "Sent Items") { cnt += folderInfo.ContentCount; }
                     else if (folderInfo.DisplayName == "Drafts") { cnt += folderInfo.ContentCount; }
-                    else if (folderInfo.DisplayName == "Junk Email") { cnt += folderInfo.ContentCount; }
+                    else if (folderInfo.DisplayName == "Outbox") { cnt += folderInfo.ContentCount; }
+                    else if (folderInfo.DisplayName == "Deleted Items") { cnt += folderInfo.ContentCount; }
                 }
                 if (cnt == 0)
                 {
@@ -100,9 +101,13 @@ namespace OutlookExport
                                             builder.Append(c);
                                         }
                                     }
-                                    email.Save(path1 + builder.ToString() + ".msg");
-                                    global_var.tot_done += 1;
-                                    global_var.tot_count -= 1;
+                                    try
+                                    {
+                                        email.Save(path1 + builder.ToString() + ".msg");
+                                        global_var.tot_done += 1;
+                                        global_var.tot_count -= 1;
+                                    }
+                                    catch (Exception ex) { }
                                 }
                             }
                         }
@@ -156,9 +161,13 @@ namespace OutlookExport
                                             builder.Append(c);
                                         }
                                     }
-                                    email.Save(path4 + builder.ToString() + ".msg");
-                                    global_var.tot_done += 1;
-                                    global_var.tot_count -= 1;
+                                    try
+                                    {
+                                        email.Save(path4 + builder.ToString() + ".msg");
+                                        global_var.tot_done += 1;
+                                        global_var.tot_count -= 1;
+                                    }
+                                    catch (Exception ex) { }
                                 }
                             }
                         }
@@ -212,9 +221,13 @@ namespace OutlookExport
                                             builder.Append(c);
                                         }
                                     }
-                                    email.Save(path2 + builder.ToString() + ".msg");
-                                    global_var.tot_done += 1;
-                                    global_var.tot_count -= 1;
+                                    try
+                                    {
+                                        email.Save(path2 + builder.ToString() + ".msg");
+                                        global_var.tot_done += 1;
+                                        global_var.tot_count -= 1;
+                                    }
+                                    catch (Exception ex) { }
                                 }
                             }
                         }
@@ -267,9 +280,13 @@ namespace OutlookExport
                                             builder.Append(c);
                                         }
                                     }
-                                    email.Save(path3 + builder.ToString() + ".msg");
-                                    global_var.tot_done += 1;
-                                    global_var.tot_count -= 1;
+                                    try
+                                    {
+                                        email.Save(path3 + builder.ToString() + ".msg");
+                                        global_var.tot_done += 1;
+                                        global_var.tot_count -= 1;
+                                    }
+                                    catch (Exception ex) { }
                                 }
                             }
                         }
@@ -322,9 +339,13 @@ namespace OutlookExport
                                             builder.Append(c);
                                         }
                                     }
-                                    email.Save(path5 + builder.ToString() + ".msg");
-                                    global_var.tot_done += 1;
-                                    global_var.tot_count -= 1;
+                                    try
+                                    {
+                                        email.Save(path5 + builder.ToString() + ".msg");
+                                        global_var.tot_done += 1;
+                                        global_var.tot_count -= 1;
+                                    }
+                                    catch (Exception ex) { }
                                 }
                             }
                         }
@@ -335,7 +356,7 @@ namespace OutlookExport
             }
             catch (Exception ex)
             {
-                
+                error.pass = false;
             }
         }
         public static void Eml_format()
@@ -344,7 +365,7 @@ namespace OutlookExport
             {
                 Aspose.Email.License l = new Aspose.Email.License();
                 l.SetLicense("Aspose.Email.lic");
-                PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
+                using PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
                 FolderInfoCollection folderInfoCollection = pst.RootFolder.GetSubFolders();
                 int cnt = 0;
                 foreach (FolderInfo folderInfo in folderInfoCollection)
@@ -352,7 +373,8 @@ namespace OutlookExport
                     if (folderInfo.DisplayName == "Inbox") { cnt += folderInfo.ContentCount; }
                     else if (folderInfo.DisplayName == "Sent Items") { cnt += folderInfo.ContentCount; }
                     else if (folderInfo.DisplayName == "Drafts") { cnt += folderInfo.ContentCount; }
-                    else if (folderInfo.DisplayName == "Junk Email") { cnt += folderInfo.ContentCount; }
+                    else if (folderInfo.DisplayName == "Outbox") { cnt += folderInfo.ContentCount; }
+                    else if (folderInfo.DisplayName == "Deleted Items") { cnt += folderInfo.ContentCount; }
                 }
                 if (cnt == 0)
                 {
@@ -428,13 +450,17 @@ namespace OutlookExport
                                             builder.Append(c);
                                         }
                                     }
-                                    email.Save(tmp + builder.ToString() + ".msg");
-                                    MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
-                                    EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlFormat);
-                                    mm.Save(path1 + builder.ToString() + ".eml", options);
-                                    File.Delete(tmp + builder.ToString() + ".msg");
-                                    global_var.tot_done += 1;
-                                    global_var.tot_count -= 1;
+                                    try
+                                    {
+                                        email.Save(tmp + builder.ToString() + ".msg");
+                                        MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
+                                        EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlFormat);
+                                        mm.Save(path1 + builder.ToString() + ".eml", options);
+                                        File.Delete(tmp + builder.ToString() + ".msg");
+                                        global_var.tot_done += 1;
+                                        global_var.tot_count -= 1;
+                                    }
+                                    catch (Exception ex) { }
                                 }
                             }
                         }
@@ -499,13 +525,17 @@ namespace OutlookExport
                                             builder.Append(c);
                                         }
                                     }
-                                    email.Save(tmp + builder.ToString() + ".msg");
-                                    MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
-                                    EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlFormat);
-                                    mm.Save(path2 + builder.ToString() + ".eml", options);
-                                    File.Delete(tmp + builder.ToString() + ".msg");
-                                    global_var.tot_done += 1;
-                                    global_var.tot_count -= 1;
+                                    try
+                                    {
+                                        email.Save(tmp + builder.ToString() + ".msg");
+                                        MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
+                                        EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlFormat);
+                                        mm.Save(path2 + builder.ToString() + ".eml", options);
+                                        File.Delete(tmp + builder.ToString() + ".msg");
+                                        global_var.tot_done += 1;
+                                        global_var.tot_count -= 1;
+                                    }
+                                    catch (Exception ex) { }
                                 }
                             }
                         }
@@ -566,13 +596,17 @@ namespace OutlookExport
                                             builder.Append(c);
                                         }
                                     }
-                                    email.Save(tmp + builder.ToString() + ".msg");
-                                    MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
-                                    EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlFormat);
-                                    mm.Save(path3 + builder.ToString() + ".eml", options);
-                                    File.Delete(tmp + builder.ToString() + ".msg");
-                                    global_var.tot_done += 1;
-                                    global_var.tot_count -= 1;
+                                    try
+                                    {
+                                        email.Save(tmp + builder.ToString() + ".msg");
+                                        MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
+                                        EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlFormat);
+                                        mm.Save(path3 + builder.ToString() + ".eml", options);
+                                        File.Delete(tmp + builder.ToString() + ".msg");
+                                        global_var.tot_done += 1;
+                                        global_var.tot_count -= 1;
+                                    }
+                                    catch (Exception ex) { }
                                 }
                             }
                         }
@@ -634,13 +668,17 @@ namespace OutlookExport
                                             builder.Append(c);
                                         }
                                     }
-                                    email.Save(tmp + builder.ToString() + ".msg");
-                                    MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
-                                    EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlFormat);
-                                    mm.Save(path4 + builder.ToString() + ".eml", options);
-                                    File.Delete(tmp + builder.ToString() + ".msg");
-                                    global_var.tot_done += 1;
-                                    global_var.tot_count -= 1;
+                                    try
+                                    {
+                                        email.Save(tmp + builder.ToString() + ".msg");
+                                        MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
+                                        EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlFormat);
+                                        mm.Save(path4 + builder.ToString() + ".eml", options);
+                                        File.Delete(tmp + builder.ToString() + ".msg");
+                                        global_var.tot_done += 1;
+                                        global_var.tot_count -= 1;
+                                    }
+                                    catch (Exception ex) { }
                                 }
                             }
                         }
@@ -702,13 +740,17 @@ namespace OutlookExport
                                             builder.Append(c);
                                         }
                                     }
-                                    email.Save(tmp + builder.ToString() + ".msg");
-                                    MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
-                                    EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlFormat);
-                                    mm.Save(path5 + builder.ToString() + ".eml", options);
-                                    File.Delete(tmp + builder.ToString() + ".msg");
-                                    global_var.tot_done += 1;
-                                    global_var.tot_count -= 1;
+                                    try
+                                    {
+                                        email.Save(tmp + builder.ToString() + ".msg");
+                                        MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
+                                        EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlFormat);
+                                        mm.Save(path5 + builder.ToString() + ".eml", options);
+                                        File.Delete(tmp + builder.ToString() + ".msg");
+                                        global_var.tot_done += 1;
+                                        global_var.tot_count -= 1;
+                                    }
+                                    catch (Exception ex) { }
                                 }
                             }
                         }
@@ -719,7 +761,7 @@ namespace OutlookExport
             }
             catch (Exception ex)
             {
-                
+                error.pass = false;
             }
         }
         public static void Emlx_format()
@@ -728,7 +770,7 @@ namespace OutlookExport
             {
                 Aspose.Email.License l = new Aspose.Email.License();
                 l.SetLicense("Aspose.Email.lic");
-                PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
+                using PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
                 FolderInfoCollection folderInfoCollection = pst.RootFolder.GetSubFolders();
                 int cnt = 0;
                 foreach (FolderInfo folderInfo in folderInfoCollection)
@@ -736,7 +778,8 @@ namespace OutlookExport
                     if (folderInfo.DisplayName == "Inbox") { cnt += folderInfo.ContentCount; }
                     else if (folderInfo.DisplayName == "Sent Items") { cnt += folderInfo.ContentCount; }
                     else if (folderInfo.DisplayName == "Drafts") { cnt += folderInfo.ContentCount; }
-                    else if (folderInfo.DisplayName == "Junk Email") { cnt += folderInfo.ContentCount; }
+                    else if (folderInfo.DisplayName == "Outbox") { cnt += folderInfo.ContentCount; }
+                    else if (folderInfo.DisplayName == "Deleted Items") { cnt += folderInfo.ContentCount; }
                 }
                 if (cnt == 0)
                 {
@@ -812,13 +855,17 @@ namespace OutlookExport
                                             builder.Append(c);
                                         }
                                     }
-                                    email.Save(tmp + builder.ToString() + ".msg");
-                                    MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
-                                    EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlxFormat);
-                                    mm.Save(path1 + builder.ToString() + ".emlx", options);
-                                    File.Delete(tmp + builder.ToString() + ".msg");
-                                    global_var.tot_done += 1;
-                                    global_var.tot_count -= 1;
+                                    try
+                                    {
+                                        email.Save(tmp + builder.ToString() + ".msg");
+                                        MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
+                                        EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlxFormat);
+                                        mm.Save(path1 + builder.ToString() + ".emlx", options);
+                                        File.Delete(tmp + builder.ToString() + ".msg");
+                                        global_var.tot_done += 1;
+                                        global_var.tot_count -= 1;
+                                    }
+                                    catch (Exception ex) { }
                                 }
                             }
                         }
@@ -883,13 +930,17 @@ namespace OutlookExport
                                             builder.Append(c);
                                         }
                                     }
-                                    email.Save(tmp + builder.ToString() + ".msg");
-                                    MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
-                                    EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlxFormat);
-                                    mm.Save(path2 + builder.ToString() + ".emlx", options);
-                                    File.Delete(tmp + builder.ToString() + ".msg");
-                                    global_var.tot_done += 1;
-                                    global_var.tot_count -= 1;
+                                    try
+                                    {
+                                        email.Save(tmp + builder.ToString() + ".msg");
+                                        MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
+                                        EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlxFormat);
+                                        mm.Save(path2 + builder.ToString() + ".emlx", options);
+                                        File.Delete(tmp + builder.ToString() + ".msg");
+                                        global_var.tot_done += 1;
+                                        global_var.tot_count -= 1;
+                                    }
+                                    catch (Exception ex) { }
                                 }
                             }
                         }
@@ -950,13 +1001,17 @@ namespace OutlookExport
                                             builder.Append(c);
                                         }
                                     }
-                                    email.Save(tmp + builder.ToString() + ".msg");
-                                    MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
-                                    EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlxFormat);
-                                    mm.Save(path3 + builder.ToString() + ".emlx", options);
-                                    File.Delete(tmp + builder.ToString() + ".msg");
-                                    global_var.tot_done += 1;
-                                    global_var.tot_count -= 1;
+                                    try
+                                    {
+                                        email.Save(tmp + builder.ToString() + ".msg");
+                                        MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
+                                        EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlxFormat);
+                                        mm.Save(path3 + builder.ToString() + ".emlx", options);
+                                        File.Delete(tmp + builder.ToString() + ".msg");
+                                        global_var.tot_done += 1;
+                                        global_var.tot_count -= 1;
+                                    }
+                                    catch (Exception ex) { }
                                 }
                             }
                         }
@@ -1018,13 +1073,17 @@ namespace OutlookExport
                                             builder.Append(c);
                                         }
                                     }
-                                    email.Save(tmp + builder.ToString() + ".msg");
-                                    MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
-                                    EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlxFormat);
-                                    mm.Save(path4 + builder.ToString() + ".emlx", options);
-                                    File.Delete(tmp + builder.ToString() + ".msg");
-                                    global_var.tot_done += 1;
-                                    global_var.tot_count -= 1;
+                                    try
+                                    {
+                                        email.Save(tmp + builder.ToString() + ".msg");
+                                        MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
+                                        EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlxFormat);
+                                        mm.Save(path4 + builder.ToString() + ".emlx", options);
+                                        File.Delete(tmp + builder.ToString() + ".msg");
+                                        global_var.tot_done += 1;
+                                        global_var.tot_count -= 1;
+                                    }
+                                    catch (Exception ex) { }
                                 }
                             }
                         }
@@ -1086,13 +1145,17 @@ namespace OutlookExport
                                             builder.Append(c);
                                         }
                                     }
-                                    email.Save(tmp + builder.ToString() + ".msg");
-                                    MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
-                                    EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlxFormat);
-                                    mm.Save(path5 + builder.ToString() + ".emlx", options);
-                                    File.Delete(tmp + builder.ToString() + ".msg");
-                                    global_var.tot_done += 1;
-                                    global_var.tot_count -= 1;
+                                    try
+                                    {
+                                        email.Save(tmp + builder.ToString() + ".msg");
+                                        MailMessage mm = MailMessage.Load(tmp + builder.ToString() + ".msg");
+                                        EmlSaveOptions options = new EmlSaveOptions(MailMessageSaveType.EmlxFormat);
+                                        mm.Save(path5 + builder.ToString() + ".emlx", options);
+                                        File.Delete(tmp + builder.ToString() + ".msg");
+                                        global_var.tot_done += 1;
+                                        global_var.tot_count -= 1;
+                                    }
+                                    catch (Exception ex) { }
                                 }
                             }
                         }
@@ -1103,7 +1166,7 @@ namespace OutlookExport
             }
             catch (Exception ex)
             {
-                
+                error.pass = false;
             }
         }
         public static void Vcard_format()
@@ -1112,7 +1175,7 @@ namespace OutlookExport
             {
                 Aspose.Email.License l = new Aspose.Email.License();
                 l.SetLicense("Aspose.Email.lic");
-                PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
+                using PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
                 FolderInfoCollection folderInfoCollection = pst.RootFolder.GetSubFolders();
                 int cnt = 0;
                 foreach (FolderInfo folderInfo in folderInfoCollection)
@@ -1190,7 +1253,7 @@ namespace OutlookExport
             }
             catch (Exception ex)
             {
-                
+                error.pass = false;
             }
         }
         public static void Ics_format()
@@ -1199,7 +1262,7 @@ namespace OutlookExport
             {
                 Aspose.Email.License l = new Aspose.Email.License();
                 l.SetLicense("Aspose.Email.lic");
-                PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
+                using PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
                 FolderInfoCollection folderInfoCollection = pst.RootFolder.GetSubFolders();
                 int cnt = 0;
                 foreach (FolderInfo folderInfo in folderInfoCollection)
@@ -1216,6 +1279,7 @@ namespace OutlookExport
 
                 DirectoryInfo di = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\ICS" + @"\" + global_var.pst_name);
                 string path = global_var.output + global_var.output_name + @"\ICS" + @"\" + global_var.pst_name + @"\";
+                int dup = 0;
                 FolderInfo folderInfo1 = pst.RootFolder.GetSubFolder("Calendar");
                 try
                 {
@@ -1229,10 +1293,41 @@ namespace OutlookExport
                                 Application.DoEvents();
                             }
                             MapiCalendar calendar = (MapiCalendar)pst.ExtractMessage(messageInfo).ToMapiMessageItem();
+                            try
                             {
-                                calendar.Save(path + calendar.Subject + ".ics", Aspose.Email.Mail.AppointmentSaveFormat.Ics);
+                                if (File.Exists(path + calendar.Subject + ".ics"))
+                                {
+                                    dup = 1;
+                                    while (File.Exists(path + calendar.Subject + "(" + dup + ")" + ".ics"))
+                                    {
+                                        dup++;
+                                    }
+                                    calendar.Save(path + calendar.Subject + "(" + dup + ")" + ".ics", Aspose.Email.Mail.AppointmentSaveFormat.Ics);
+                                }
+                                else
+                                {
+                                    calendar.Save(path + calendar.Subject + ".ics", Aspose.Email.Mail.AppointmentSaveFormat.Ics);
+                                }
                                 global_var.tot_done += 1;
                                 global_var.tot_count -= 1;
+                            }
+                            catch (Exception ex1)
+                            {
+                                StringBuilder builder = new StringBuilder();
+                                foreach (char c in calendar.Subject)
+                                {
+                                    if ((c >= '0' && c <= '9') || (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || c == '.' || c == '_' || c == ' ' || c == '-')
+                                    {
+                                        builder.Append(c);
+                                    }
+                                }
+                                try
+                                {
+                                    calendar.Save(path + builder.ToString() + ".ics", Aspose.Email.Mail.AppointmentSaveFormat.Ics);
+                                    global_var.tot_done += 1;
+                                    global_var.tot_count -= 1;
+                                }
+                                catch (Exception ex) { }
                             }
                         }
                     }
@@ -1242,13 +1337,13 @@ namespace OutlookExport
             }
             catch (Exception ex)
             {
-                
+                error.pass = false;
             }
         }
 
         public static void Tot_Email()
         {
-            PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
+            using PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
             FolderInfoCollection folderInfoCollection = pst.RootFolder.GetSubFolders();
             int cnt = 0;
             foreach (FolderInfo folderInfo in folderInfoCollection)
@@ -1266,7 +1361,8 @@ namespace OutlookExport
                     if (folderInfo.DisplayName == "Inbox") { cnt += folderInfo.ContentCount; }
                     else if (folderInfo.DisplayName == "Sent Items") { cnt += folderInfo.ContentCount; }
                     else if (folderInfo.DisplayName == "Drafts") { cnt += folderInfo.ContentCount; }
-                    else if (folderInfo.DisplayName == "Junk Email") { cnt += folderInfo.ContentCount; }
+                    else if (folderInfo.DisplayName == "Outbox") { cnt += folderInfo.ContentCount; }
+                    else if (folderInfo.DisplayName == "Deleted Items") { cnt += folderInfo.ContentCount; }
                 }
             }
             global_var.tot_count = cnt;
@@ -1277,7 +1373,7 @@ namespace OutlookExport
             {
                 Aspose.Email.License l = new Aspose.Email.License();
                 l.SetLicense("Aspose.Email.lic");
-                PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
+                using PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
                 FolderInfoCollection folderInfoCollection = pst.RootFolder.GetSubFolders();
                 int cnt = 0;
                 foreach (FolderInfo folderInfo in folderInfoCollection)
@@ -1285,7 +1381,8 @@ namespace OutlookExport
                     if (folderInfo.DisplayName == "Inbox") { cnt += folderInfo.ContentCount; }
                     else if (folderInfo.DisplayName == "Sent Items") { cnt += folderInfo.ContentCount; }
                     else if (folderInfo.DisplayName == "Drafts") { cnt += folderInfo.ContentCount; }
-                    else if (folderInfo.DisplayName == "Junk Email") { cnt += folderInfo.ContentCount; }
+                    else if (folderInfo.DisplayName == "Outbox") { cnt += folderInfo.ContentCount; }
+                    else if (folderInfo.DisplayName == "Deleted Items") { cnt += folderInfo.ContentCount; }
                 }
                 if (cnt == 0)
                 {
@@ -1501,7 +1598,7 @@ namespace OutlookExport
             }
             catch (Exception ex)
             {
-
+                error.pass = false;
             }
         }
         public static void create_html()
@@ -1510,7 +1607,7 @@ namespace OutlookExport
             {
                 Aspose.Email.License l = new Aspose.Email.License();
                 l.SetLicense("Aspose.Email.lic");
-                PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
+                using PersonalStorage pst = PersonalStorage.FromFile(global_var.pst_path);
                 FolderInfoCollection folderInfoCollection = pst.RootFolder.GetSubFolders();
                 int cnt = 0;
                 foreach (FolderInfo folderInfo in folderInfoCollection)
@@ -1518,7 +1615,8 @@ namespace OutlookExport
                     if (folderInfo.DisplayName == "Inbox") { cnt += folderInfo.ContentCount; }
                     else if (folderInfo.DisplayName == "Sent Items") { cnt += folderInfo.ContentCount; }
                     else if (folderInfo.DisplayName == "Drafts") { cnt += folderInfo.ContentCount; }
-                    else if (folderInfo.DisplayName == "Junk Email") { cnt += folderInfo.ContentCount; }
+                    else if (folderInfo.DisplayName == "Outbox") { cnt += folderInfo.ContentCount; }
+                    else if (folderInfo.DisplayName == "Deleted Items") { cnt += folderInfo.ContentCount; }
                 }
                 if (cnt == 0)
                 {
@@ -1603,26 +1701,34 @@ namespace OutlookExport
                                                         }
                                                         else
                                                         {
+                                                            string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                string att_base = att_name;
+                                                                int att_dup = 0;
+                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                {
+                                                                    att_dup++;
+                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                }
+                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
                                                             {
                                                                 if (global_var.merge)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + attachment.LongFileName);
-                                                                    attachment.Save(path1 + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, path1 + attachment.LongFileName);
-                                                                    File.Delete(path1 + attachment.LongFileName);
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + "(" + dup_cnt + ")" + " of " + att_name);
+                                                                    attachment.Save(path1 + att_name);
+                                                                    Convertion.attachment(Save_file_name, path1 + att_name);
+                                                                    File.Delete(path1 + att_name);
                                                                 }
                                                                 else if (!global_var.merge)
                                                                 {
-                                                                    attachment.Save(tmp + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                    File.Delete(tmp + attachment.LongFileName);
+                                                                    attachment.Save(tmp + att_name);
+                                                                    Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                    File.Delete(tmp + att_name);
                                                                 }
                                                             }
                                                         }
@@ -1674,26 +1780,34 @@ namespace OutlookExport
                                                             }
                                                             else
                                                             {
+                                                                string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                    string att_base = att_name;
+                                                                    int att_dup = 0;
+                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                    {
+                                                                        att_dup++;
+                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                    }
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
                                                                         DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + attachment.LongFileName);
-                                                                        attachment.Save(path1 + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, path1 + attachment.LongFileName);
-                                                                        File.Delete(path1 + attachment.LongFileName);
+                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
+                                                                        attachment.Save(path1 + att_name);
+                                                                        Convertion.attachment(Save_file_name, path1 + att_name);
+                                                                        File.Delete(path1 + att_name);
                                                                     }
                                                                     else if (!global_var.merge)
                                                                     {
-                                                                        attachment.Save(tmp + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                        File.Delete(tmp + attachment.LongFileName);
+                                                                        attachment.Save(tmp + att_name);
+                                                                        Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                        File.Delete(tmp + att_name);
                                                                     }
                                                                 }
                                                             }
@@ -1716,8 +1830,8 @@ namespace OutlookExport
                                             mail.HtmlBody = email.BodyHtml;
                                             mail.Subject = email.Subject;
                                             mail.From = email.SenderEmailAddress;
-                                            mail.To.Add(email.DisplayTo);
                                             e_mail = email.DisplayTo.ToString();
+                                            mail.To.Add(email.DisplayTo);
                                             mail.Date = email.DeliveryTime;
                                             HtmlSaveOptions so = SaveOptions.DefaultHtml;
                                             so.HtmlFormatOptions = HtmlFormatOptions.WriteHeader;
@@ -1741,26 +1855,34 @@ namespace OutlookExport
                                                         }
                                                         else
                                                         {
+                                                            string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                string att_base = att_name;
+                                                                int att_dup = 0;
+                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                {
+                                                                    att_dup++;
+                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                }
+                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
                                                             {
                                                                 if (global_var.merge)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + attachment.LongFileName);
-                                                                    attachment.Save(path1 + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, path1 + attachment.LongFileName);
-                                                                    File.Delete(path1 + attachment.LongFileName);
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + att_name);
+                                                                    attachment.Save(path1 + att_name);
+                                                                    Convertion.attachment(Save_file_name, path1 + att_name);
+                                                                    File.Delete(path1 + att_name);
                                                                 }
                                                                 else if (!global_var.merge)
                                                                 {
-                                                                    attachment.Save(tmp + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                    File.Delete(tmp + attachment.LongFileName);
+                                                                    attachment.Save(tmp + att_name);
+                                                                    Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                    File.Delete(tmp + att_name);
                                                                 }
                                                             }
                                                         }
@@ -1812,26 +1934,34 @@ namespace OutlookExport
                                                             }
                                                             else
                                                             {
+                                                                string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                    string att_base = att_name;
+                                                                    int att_dup = 0;
+                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                    {
+                                                                        att_dup++;
+                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                    }
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
                                                                         DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + attachment.LongFileName);
-                                                                        attachment.Save(path1 + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, path1 + attachment.LongFileName);
-                                                                        File.Delete(path1 + attachment.LongFileName);
+                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
+                                                                        attachment.Save(path1 + att_name);
+                                                                        Convertion.attachment(Save_file_name, path1 + att_name);
+                                                                        File.Delete(path1 + att_name);
                                                                     }
                                                                     else if (!global_var.merge)
                                                                     {
-                                                                        attachment.Save(tmp + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                        File.Delete(tmp + attachment.LongFileName);
+                                                                        attachment.Save(tmp + att_name);
+                                                                        Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                        File.Delete(tmp + att_name);
                                                                     }
                                                                 }
                                                             }
@@ -1922,26 +2052,34 @@ namespace OutlookExport
                                                         }
                                                         else
                                                         {
+                                                            string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                string att_base = att_name;
+                                                                int att_dup = 0;
+                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                {
+                                                                    att_dup++;
+                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                }
+                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
                                                             {
                                                                 if (global_var.merge)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + attachment.LongFileName);
-                                                                    attachment.Save(path2 + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, path2 + attachment.LongFileName);
-                                                                    File.Delete(path2 + attachment.LongFileName);
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + "(" + dup_cnt + ")" + " of " + att_name);
+                                                                    attachment.Save(path2 + att_name);
+                                                                    Convertion.attachment(Save_file_name, path2 + att_name);
+                                                                    File.Delete(path2 + att_name);
                                                                 }
                                                                 else if (!global_var.merge)
                                                                 {
-                                                                    attachment.Save(tmp + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                    File.Delete(tmp + attachment.LongFileName);
+                                                                    attachment.Save(tmp + att_name);
+                                                                    Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                    File.Delete(tmp + att_name);
                                                                 }
                                                             }
                                                         }
@@ -1993,26 +2131,34 @@ namespace OutlookExport
                                                             }
                                                             else
                                                             {
+                                                                string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                    string att_base = att_name;
+                                                                    int att_dup = 0;
+                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                    {
+                                                                        att_dup++;
+                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                    }
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
                                                                         DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + attachment.LongFileName);
-                                                                        attachment.Save(path2 + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, path2 + attachment.LongFileName);
-                                                                        File.Delete(path2 + attachment.LongFileName);
+                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
+                                                                        attachment.Save(path2 + att_name);
+                                                                        Convertion.attachment(Save_file_name, path2 + att_name);
+                                                                        File.Delete(path2 + att_name);
                                                                     }
                                                                     else if (!global_var.merge)
                                                                     {
-                                                                        attachment.Save(tmp + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                        File.Delete(tmp + attachment.LongFileName);
+                                                                        attachment.Save(tmp + att_name);
+                                                                        Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                        File.Delete(tmp + att_name);
                                                                     }
                                                                 }
                                                             }
@@ -2035,8 +2181,8 @@ namespace OutlookExport
                                             mail.HtmlBody = email.BodyHtml;
                                             mail.Subject = email.Subject;
                                             mail.From = email.SenderEmailAddress;
-                                            mail.To.Add(email.DisplayTo);
                                             e_mail = email.DisplayTo.ToString();
+                                            mail.To.Add(email.DisplayTo);
                                             mail.Date = email.DeliveryTime;
                                             HtmlSaveOptions so = SaveOptions.DefaultHtml;
                                             so.HtmlFormatOptions = HtmlFormatOptions.WriteHeader;
@@ -2061,26 +2207,34 @@ namespace OutlookExport
                                                         }
                                                         else
                                                         {
+                                                            string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                string att_base = att_name;
+                                                                int att_dup = 0;
+                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                {
+                                                                    att_dup++;
+                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                }
+                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
                                                             {
                                                                 if (global_var.merge)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + attachment.LongFileName);
-                                                                    attachment.Save(path2 + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, path2 + attachment.LongFileName);
-                                                                    File.Delete(path2 + attachment.LongFileName);
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + att_name);
+                                                                    attachment.Save(path2 + att_name);
+                                                                    Convertion.attachment(Save_file_name, path2 + att_name);
+                                                                    File.Delete(path2 + att_name);
                                                                 }
                                                                 else if (!global_var.merge)
                                                                 {
-                                                                    attachment.Save(tmp + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                    File.Delete(tmp + attachment.LongFileName);
+                                                                    attachment.Save(tmp + att_name);
+                                                                    Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                    File.Delete(tmp + att_name);
                                                                 }
                                                             }
                                                         }
@@ -2133,26 +2287,34 @@ namespace OutlookExport
                                                             }
                                                             else
                                                             {
+                                                                string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                    string att_base = att_name;
+                                                                    int att_dup = 0;
+                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                    {
+                                                                        att_dup++;
+                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                    }
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
                                                                         DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + attachment.LongFileName);
-                                                                        attachment.Save(path2 + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, path2 + attachment.LongFileName);
-                                                                        File.Delete(path2 + attachment.LongFileName);
+                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
+                                                                        attachment.Save(path2 + att_name);
+                                                                        Convertion.attachment(Save_file_name, path2 + att_name);
+                                                                        File.Delete(path2 + att_name);
                                                                     }
                                                                     else if (!global_var.merge)
                                                                     {
-                                                                        attachment.Save(tmp + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                        File.Delete(tmp + attachment.LongFileName);
+                                                                        attachment.Save(tmp + att_name);
+                                                                        Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                        File.Delete(tmp + att_name);
                                                                     }
                                                                 }
                                                             }
@@ -2176,7 +2338,7 @@ namespace OutlookExport
                     {
                         mrg_pdf(merge_path_sent, "Sent Items");
                         Directory.Delete(merge_path_sent, true);
-                        if (Directory.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments"))
+                        if (Directory.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments") && !global_var.atchmnt_folder)
                         {
                             mrg_attch(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Sent Items", global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                             Directory.Delete(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments", true);
@@ -2242,26 +2404,34 @@ namespace OutlookExport
                                                         }
                                                         else
                                                         {
+                                                            string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                string att_base = att_name;
+                                                                int att_dup = 0;
+                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                {
+                                                                    att_dup++;
+                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                }
+                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
                                                             {
                                                                 if (global_var.merge)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + attachment.LongFileName);
-                                                                    attachment.Save(path3 + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, path3 + attachment.LongFileName);
-                                                                    File.Delete(path3 + attachment.LongFileName);
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + "(" + dup_cnt + ")" + " of " + att_name);
+                                                                    attachment.Save(path3 + att_name);
+                                                                    Convertion.attachment(Save_file_name, path3 + att_name);
+                                                                    File.Delete(path3 + att_name);
                                                                 }
                                                                 else if (!global_var.merge)
                                                                 {
-                                                                    attachment.Save(tmp + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                    File.Delete(tmp + attachment.LongFileName);
+                                                                    attachment.Save(tmp + att_name);
+                                                                    Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                    File.Delete(tmp + att_name);
                                                                 }
                                                             }
                                                         }
@@ -2314,26 +2484,34 @@ namespace OutlookExport
                                                             }
                                                             else
                                                             {
+                                                                string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                    string att_base = att_name;
+                                                                    int att_dup = 0;
+                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                    {
+                                                                        att_dup++;
+                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                    }
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
                                                                         DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + attachment.LongFileName);
-                                                                        attachment.Save(path3 + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, path3 + attachment.LongFileName);
-                                                                        File.Delete(path3 + attachment.LongFileName);
+                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
+                                                                        attachment.Save(path3 + att_name);
+                                                                        Convertion.attachment(Save_file_name, path3 + att_name);
+                                                                        File.Delete(path3 + att_name);
                                                                     }
                                                                     else if (!global_var.merge)
                                                                     {
-                                                                        attachment.Save(tmp + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                        File.Delete(tmp + attachment.LongFileName);
+                                                                        attachment.Save(tmp + att_name);
+                                                                        Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                        File.Delete(tmp + att_name);
                                                                     }
                                                                 }
                                                             }
@@ -2356,8 +2534,8 @@ namespace OutlookExport
                                             mail.HtmlBody = email.BodyHtml;
                                             mail.Subject = email.Subject;
                                             mail.From = email.SenderEmailAddress;
-                                            mail.To.Add(email.DisplayTo);
                                             e_mail = email.DisplayTo.ToString();
+                                            mail.To.Add(email.DisplayTo);
                                             mail.Date = email.DeliveryTime;
                                             HtmlSaveOptions so = SaveOptions.DefaultHtml;
                                             so.HtmlFormatOptions = HtmlFormatOptions.WriteHeader;
@@ -2382,26 +2560,34 @@ namespace OutlookExport
                                                         }
                                                         else
                                                         {
+                                                            string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                string att_base = att_name;
+                                                                int att_dup = 0;
+                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                {
+                                                                    att_dup++;
+                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                }
+                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
                                                             {
                                                                 if (global_var.merge)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + attachment.LongFileName);
-                                                                    attachment.Save(path3 + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, path3 + attachment.LongFileName);
-                                                                    File.Delete(path3 + attachment.LongFileName);
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + att_name);
+                                                                    attachment.Save(path3 + att_name);
+                                                                    Convertion.attachment(Save_file_name, path3 + att_name);
+                                                                    File.Delete(path3 + att_name);
                                                                 }
                                                                 else if (!global_var.merge)
                                                                 {
-                                                                    attachment.Save(tmp + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                    File.Delete(tmp + attachment.LongFileName);
+                                                                    attachment.Save(tmp + att_name);
+                                                                    Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                    File.Delete(tmp + att_name);
                                                                 }
                                                             }
                                                         }
@@ -2454,26 +2640,34 @@ namespace OutlookExport
                                                             }
                                                             else
                                                             {
+                                                                string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                    string att_base = att_name;
+                                                                    int att_dup = 0;
+                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                    {
+                                                                        att_dup++;
+                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                    }
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
                                                                         DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + attachment.LongFileName);
-                                                                        attachment.Save(path3 + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, path3 + attachment.LongFileName);
-                                                                        File.Delete(path3 + attachment.LongFileName);
+                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
+                                                                        attachment.Save(path3 + att_name);
+                                                                        Convertion.attachment(Save_file_name, path3 + att_name);
+                                                                        File.Delete(path3 + att_name);
                                                                     }
                                                                     else if (!global_var.merge)
                                                                     {
-                                                                        attachment.Save(tmp + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                        File.Delete(tmp + attachment.LongFileName);
+                                                                        attachment.Save(tmp + att_name);
+                                                                        Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                        File.Delete(tmp + att_name);
                                                                     }
                                                                 }
                                                             }
@@ -2497,7 +2691,7 @@ namespace OutlookExport
                     {
                         mrg_pdf(merge_path_draft, "Drafts");
                         Directory.Delete(merge_path_draft, true);
-                        if (Directory.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments"))
+                        if (Directory.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments") && !global_var.atchmnt_folder)
                         {
                             mrg_attch(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Drafts", global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                             Directory.Delete(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments", true);
@@ -2563,26 +2757,34 @@ namespace OutlookExport
                                                         }
                                                         else
                                                         {
+                                                            string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                string att_base = att_name;
+                                                                int att_dup = 0;
+                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                {
+                                                                    att_dup++;
+                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                }
+                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
                                                             {
                                                                 if (global_var.merge)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + attachment.LongFileName);
-                                                                    attachment.Save(path4 + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, path4 + attachment.LongFileName);
-                                                                    File.Delete(path4 + attachment.LongFileName);
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + "(" + dup_cnt + ")" + " of " + att_name);
+                                                                    attachment.Save(path4 + att_name);
+                                                                    Convertion.attachment(Save_file_name, path4 + att_name);
+                                                                    File.Delete(path4 + att_name);
                                                                 }
                                                                 else if (!global_var.merge)
                                                                 {
-                                                                    attachment.Save(tmp + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                    File.Delete(tmp + attachment.LongFileName);
+                                                                    attachment.Save(tmp + att_name);
+                                                                    Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                    File.Delete(tmp + att_name);
                                                                 }
                                                             }
                                                         }
@@ -2635,26 +2837,34 @@ namespace OutlookExport
                                                             }
                                                             else
                                                             {
+                                                                string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                    string att_base = att_name;
+                                                                    int att_dup = 0;
+                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                    {
+                                                                        att_dup++;
+                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                    }
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
                                                                         DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + attachment.LongFileName);
-                                                                        attachment.Save(path4 + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, path4 + attachment.LongFileName);
-                                                                        File.Delete(path4 + attachment.LongFileName);
+                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
+                                                                        attachment.Save(path4 + att_name);
+                                                                        Convertion.attachment(Save_file_name, path4 + att_name);
+                                                                        File.Delete(path4 + att_name);
                                                                     }
                                                                     else if (!global_var.merge)
                                                                     {
-                                                                        attachment.Save(tmp + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                        File.Delete(tmp + attachment.LongFileName);
+                                                                        attachment.Save(tmp + att_name);
+                                                                        Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                        File.Delete(tmp + att_name);
                                                                     }
                                                                 }
                                                             }
@@ -2677,8 +2887,8 @@ namespace OutlookExport
                                             mail.HtmlBody = email.BodyHtml;
                                             mail.Subject = email.Subject;
                                             mail.From = email.SenderEmailAddress;
-                                            mail.To.Add(email.DisplayTo);
                                             e_mail = email.DisplayTo.ToString();
+                                            mail.To.Add(email.DisplayTo);
                                             mail.Date = email.DeliveryTime;
                                             HtmlSaveOptions so = SaveOptions.DefaultHtml;
                                             so.HtmlFormatOptions = HtmlFormatOptions.WriteHeader;
@@ -2703,26 +2913,34 @@ namespace OutlookExport
                                                         }
                                                         else
                                                         {
+                                                            string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                string att_base = att_name;
+                                                                int att_dup = 0;
+                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                {
+                                                                    att_dup++;
+                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                }
+                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
                                                             {
                                                                 if (global_var.merge)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + attachment.LongFileName);
-                                                                    attachment.Save(path4 + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, path4 + attachment.LongFileName);
-                                                                    File.Delete(path4 + attachment.LongFileName);
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + att_name);
+                                                                    attachment.Save(path4 + att_name);
+                                                                    Convertion.attachment(Save_file_name, path4 + att_name);
+                                                                    File.Delete(path4 + att_name);
                                                                 }
                                                                 else if (!global_var.merge)
                                                                 {
-                                                                    attachment.Save(tmp + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                    File.Delete(tmp + attachment.LongFileName);
+                                                                    attachment.Save(tmp + att_name);
+                                                                    Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                    File.Delete(tmp + att_name);
                                                                 }
                                                             }
                                                         }
@@ -2775,26 +2993,34 @@ namespace OutlookExport
                                                             }
                                                             else
                                                             {
+                                                                string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                    string att_base = att_name;
+                                                                    int att_dup = 0;
+                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                    {
+                                                                        att_dup++;
+                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                    }
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
                                                                         DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + attachment.LongFileName);
-                                                                        attachment.Save(path4 + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, path4 + attachment.LongFileName);
-                                                                        File.Delete(path4 + attachment.LongFileName);
+                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
+                                                                        attachment.Save(path4 + att_name);
+                                                                        Convertion.attachment(Save_file_name, path4 + att_name);
+                                                                        File.Delete(path4 + att_name);
                                                                     }
                                                                     else if (!global_var.merge)
                                                                     {
-                                                                        attachment.Save(tmp + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                        File.Delete(tmp + attachment.LongFileName);
+                                                                        attachment.Save(tmp + att_name);
+                                                                        Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                        File.Delete(tmp + att_name);
                                                                     }
                                                                 }
                                                             }
@@ -2818,7 +3044,7 @@ namespace OutlookExport
                     {
                         mrg_pdf(merge_path_outbox, "Outbox");
                         Directory.Delete(merge_path_outbox, true);
-                        if (Directory.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments"))
+                        if (Directory.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments") && !global_var.atchmnt_folder)
                         {
                             mrg_attch(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Outbox", global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                             Directory.Delete(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments", true);
@@ -2884,26 +3110,34 @@ namespace OutlookExport
                                                         }
                                                         else
                                                         {
+                                                            string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                string att_base = att_name;
+                                                                int att_dup = 0;
+                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                {
+                                                                    att_dup++;
+                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                }
+                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
                                                             {
                                                                 if (global_var.merge)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + attachment.LongFileName);
-                                                                    attachment.Save(path5 + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, path5 + attachment.LongFileName);
-                                                                    File.Delete(path5 + attachment.LongFileName);
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + "(" + dup_cnt + ")" + " of " + att_name);
+                                                                    attachment.Save(path5 + att_name);
+                                                                    Convertion.attachment(Save_file_name, path5 + att_name);
+                                                                    File.Delete(path5 + att_name);
                                                                 }
                                                                 else if (!global_var.merge)
                                                                 {
-                                                                    attachment.Save(tmp + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                    File.Delete(tmp + attachment.LongFileName);
+                                                                    attachment.Save(tmp + att_name);
+                                                                    Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                    File.Delete(tmp + att_name);
                                                                 }
                                                             }
                                                         }
@@ -2956,26 +3190,34 @@ namespace OutlookExport
                                                             }
                                                             else
                                                             {
+                                                                string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                    string att_base = att_name;
+                                                                    int att_dup = 0;
+                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                    {
+                                                                        att_dup++;
+                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                    }
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
                                                                         DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + attachment.LongFileName);
-                                                                        attachment.Save(path5 + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, path5 + attachment.LongFileName);
-                                                                        File.Delete(path5 + attachment.LongFileName);
+                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
+                                                                        attachment.Save(path5 + att_name);
+                                                                        Convertion.attachment(Save_file_name, path5 + att_name);
+                                                                        File.Delete(path5 + att_name);
                                                                     }
                                                                     else if (!global_var.merge)
                                                                     {
-                                                                        attachment.Save(tmp + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                        File.Delete(tmp + attachment.LongFileName);
+                                                                        attachment.Save(tmp + att_name);
+                                                                        Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                        File.Delete(tmp + att_name);
                                                                     }
                                                                 }
                                                             }
@@ -2998,8 +3240,8 @@ namespace OutlookExport
                                             mail.HtmlBody = email.BodyHtml;
                                             mail.Subject = email.Subject;
                                             mail.From = email.SenderEmailAddress;
-                                            mail.To.Add(email.DisplayTo);
                                             e_mail = email.DisplayTo.ToString();
+                                            mail.To.Add(email.DisplayTo);
                                             mail.Date = email.DeliveryTime;
                                             HtmlSaveOptions so = SaveOptions.DefaultHtml;
                                             so.HtmlFormatOptions = HtmlFormatOptions.WriteHeader;
@@ -3024,26 +3266,34 @@ namespace OutlookExport
                                                         }
                                                         else
                                                         {
+                                                            string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                string att_base = att_name;
+                                                                int att_dup = 0;
+                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                {
+                                                                    att_dup++;
+                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                }
+                                                                attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
                                                             {
                                                                 if (global_var.merge)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + attachment.LongFileName);
-                                                                    attachment.Save(path5 + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, path5 + attachment.LongFileName);
-                                                                    File.Delete(path5 + attachment.LongFileName);
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + att_name);
+                                                                    attachment.Save(path5 + att_name);
+                                                                    Convertion.attachment(Save_file_name, path5 + att_name);
+                                                                    File.Delete(path5 + att_name);
                                                                 }
                                                                 else if (!global_var.merge)
                                                                 {
-                                                                    attachment.Save(tmp + attachment.LongFileName);
-                                                                    Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                    File.Delete(tmp + attachment.LongFileName);
+                                                                    attachment.Save(tmp + att_name);
+                                                                    Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                    File.Delete(tmp + att_name);
                                                                 }
                                                             }
                                                         }
@@ -3096,26 +3346,34 @@ namespace OutlookExport
                                                             }
                                                             else
                                                             {
+                                                                string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + attachment.LongFileName);
+                                                                    string att_base = att_name;
+                                                                    int att_dup = 0;
+                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
+                                                                    {
+                                                                        att_dup++;
+                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+                                                                    }
+                                                                    attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
                                                                         DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + attachment.LongFileName);
-                                                                        attachment.Save(path5 + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, path5 + attachment.LongFileName);
-                                                                        File.Delete(path5 + attachment.LongFileName);
+                                                                        attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
+                                                                        attachment.Save(path5 + att_name);
+                                                                        Convertion.attachment(Save_file_name, path5 + att_name);
+                                                                        File.Delete(path5 + att_name);
                                                                     }
                                                                     else if (!global_var.merge)
                                                                     {
-                                                                        attachment.Save(tmp + attachment.LongFileName);
-                                                                        Convertion.attachment(Save_file_name, tmp + attachment.LongFileName);
-                                                                        File.Delete(tmp + attachment.LongFileName);
+                                                                        attachment.Save(tmp + att_name);
+                                                                        Convertion.attachment(Save_file_name, tmp + att_name);
+                                                                        File.Delete(tmp + att_name);
                                                                     }
                                                                 }
                                                             }
@@ -3139,7 +3397,7 @@ namespace OutlookExport
                     {
                         mrg_pdf(merge_path_delete, "Delete Items");
                         Directory.Delete(merge_path_delete, true);
-                        if (Directory.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments"))
+                        if (Directory.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments") && !global_var.atchmnt_folder)
                         {
                             mrg_attch(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Delete Items", global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                             Directory.Delete(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments", true);
@@ -3150,7 +3408,7 @@ namespace OutlookExport
             }
             catch (Exception ex)
             {
-                
+                error.pass = false;
             }
         }
 
@@ -3187,7 +3445,7 @@ namespace OutlookExport
             }
             catch (Exception ex)
             {
-                
+                error.pass = false;
             }
         }
 
@@ -3236,12 +3494,14 @@ namespace OutlookExport
             writer.AddFileAttachment(fileSpec);
 
             doc.Close();
+            reader.Close();
             File.WriteAllBytes(path + ".pdf", ms.ToArray());
             ms.Close();
             File.Delete(file_name);
         }
         public static void mrg_attch(string path, string filePath)
         {
+            if (!File.Exists(path + ".pdf")) return;
             if (File.Exists(tmp + "attachment.pdf")) File.Delete(tmp + "attachment.pdf");
             File.Copy(path + ".pdf", tmp + "attachment.pdf");
             PdfReader reader = new PdfReader(tmp + "attachment.pdf");
@@ -3271,6 +3531,7 @@ namespace OutlookExport
             }
 
             doc.Close();
+            reader.Close();
             File.WriteAllBytes(path + ".pdf", ms.ToArray());
             ms.Close();
         }

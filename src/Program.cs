@@ -49,6 +49,7 @@ namespace OutlookExport
                 case "PDF": Convertion.create_html(); break;
             }
             Console.WriteLine("Converted " + global_var.tot_done);
+            if (!error.not_err()) Console.WriteLine("The conversion stopped on an error");
         }
     }
 }

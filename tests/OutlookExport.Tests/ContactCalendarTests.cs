@@ -13,7 +13,9 @@ namespace OutlookExport.Tests
             {""name"": ""Calendar"", ""container_class"": ""IPF.Appointment"", ""appointments"": [
               {""subject"": ""Design review"", ""location"": ""Room 4"", ""start"": ""2026-12-01T10:00:00Z"", ""end"": ""2026-12-01T11:00:00Z"",
                ""body"": ""Agenda: the layout; the colours, the fonts and everything else that the review has to settle""},
-              {""subject"": ""Team lunch"", ""location"": ""Cafe"", ""start"": ""2026-12-02T12:00:00Z"", ""end"": ""2026-12-02T13:00:00Z""}]}]}";
+              {""subject"": ""Team lunch"", ""location"": ""Cafe"", ""start"": ""2026-12-02T12:00:00Z"", ""end"": ""2026-12-02T13:00:00Z""},
+              {""subject"": ""Q3/Q4 plan"", ""start"": ""2026-12-03T09:00:00Z"", ""end"": ""2026-12-03T10:00:00Z""},
+              {""subject"": ""Team lunch"", ""location"": ""Park"", ""start"": ""2026-12-09T12:00:00Z"", ""end"": ""2026-12-09T13:00:00Z""}]}]}";
 
         public ContactCalendarTests()
         {
@@ -65,7 +67,16 @@ namespace OutlookExport.Tests
             Assert.Contains("LOCATION:Room 4\r\n", review);
             Assert.Contains("DESCRIPTION:Agenda: the layout\\; the colours\\, the fonts and everything else that the review has to settle\r\n", review);
             Assert.Contains("LOCATION:Cafe\r\n", File.ReadAllText(Path.Combine(output, "Team lunch.ics")));
-            Assert.Equal(2, global_var.tot_done);
+            Assert.Equal(4, global_var.tot_done);
+        }
+
+        [Fact]
+        public void Repeated_and_unsafe_appointment_subjects_keep_every_event()
+        {
+            string output = Pst.Start(Pst.Write(Spec), "ICS");
+            Convertion.Ics_format();
+            Assert.True(File.Exists(Path.Combine(output, "Q3Q4 plan.ics")));
+            Assert.Contains("LOCATION:Park\r\n", File.ReadAllText(Path.Combine(output, "Team lunch(1).ics")));
         }
     }
 }

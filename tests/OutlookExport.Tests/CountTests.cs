@@ -15,7 +15,7 @@ namespace OutlookExport.Tests
             {""name"": ""Calendar"", ""container_class"": ""IPF.Appointment"", ""appointments"": [{""subject"": ""x"", ""start"": ""2026-12-01T10:00:00Z""}]}]}";
 
         [Theory]
-        [InlineData("MSG", 5)]
+        [InlineData("MSG", 6)]
         [InlineData("VCF", 3)]
         [InlineData("ICS", 1)]
         public void Tot_Email_counts_the_folders_of_the_format(string format, int expected)

@@ -104,6 +104,20 @@ namespace OutlookExport.Tests
             Assert.True(File.Exists(Path.Combine(output, "Inbox", "Q3Q4 plan.msg")));
         }
 
+        [Theory]
+        [InlineData("MSG")]
+        [InlineData("EML")]
+        [InlineData("EMLX")]
+        public void A_subject_too_long_for_a_file_name_loses_no_other_message(string format)
+        {
+            string subject = string.Concat(Enumerable.Repeat("Fwd: minutes of the planning meeting and its actions ", 6));
+            string output = Pst.Start(Pst.Write(@"{""folders"": [{""name"": ""Inbox"", ""messages"": [{""subject"": """ + subject + @"""}, {""subject"": ""After it""}]}]}"), format);
+            if (format == "MSG") Convertion.Msg_format();
+            else if (format == "EML") Convertion.Eml_format();
+            else Convertion.Emlx_format();
+            Assert.True(File.Exists(Path.Combine(output, "Inbox", "After it." + format.ToLowerInvariant())));
+        }
+
         [Fact]
         public void Stop_before_the_call_converts_nothing()
         {

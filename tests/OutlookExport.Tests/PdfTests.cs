@@ -13,7 +13,10 @@ namespace OutlookExport.Tests
               {""subject"": ""Quarterly report"", ""from_name"": ""Ann Lee"", ""from"": ""ann@example.com"", ""to"": [{""name"": ""Bob Day"", ""email"": ""bob@example.com""}],
                ""date"": ""2026-11-02T09:30:00Z"", ""body"": ""Figures attached."", ""html"": ""<html><body><p>Figures attached for Q3.</p></body></html>"",
                ""attachments"": [{""name"": ""report.csv"", ""text"": ""q,total\n3,42\n""}, {""name"": ""logo.bin"", ""text"": ""GIF89a""}, {""name"": ""fwd.msg"", ""text"": ""x""}]},
-              {""subject"": ""Lunch"", ""from"": ""dee@example.com"", ""to"": [{""name"": ""Bob Day"", ""email"": ""bob@example.com""}], ""body"": ""Lunch at noon?"", ""attachments"": [{""name"": ""menu.txt"", ""text"": ""soup""}]}]}]}";
+              {""subject"": ""Lunch"", ""from"": ""dee@example.com"", ""to"": [{""name"": ""Bob Day"", ""email"": ""bob@example.com""}], ""body"": ""Lunch at noon?"", ""attachments"": [{""name"": ""C:\\Users\\dee\\menu.txt"", ""text"": ""soup""}]}]},
+            {""name"": ""Sent Items"", ""messages"": [
+              {""subject"": ""Weekly figures"", ""from"": ""bob@example.com"", ""body"": ""Week 1"", ""attachments"": [{""name"": ""report.csv"", ""text"": ""w,1""}]},
+              {""subject"": ""Weekly figures"", ""from"": ""bob@example.com"", ""body"": ""Week 2"", ""attachments"": [{""name"": ""report.csv"", ""text"": ""w,2""}]}]}]}";
 
         public PdfTests()
         {
@@ -65,8 +68,27 @@ namespace OutlookExport.Tests
             string output = Pst.Start(Pst.Write(Spec), "PDF", attachments: true);
             Convertion.create_html();
             Assert.Equal("q,total\n3,42\n", File.ReadAllText(Path.Combine(output, "Attachments", "report.csv")));
-            Assert.Equal(new[] { "logo.bin", "menu.txt", "report.csv" }, Directory.GetFiles(Path.Combine(output, "Attachments")).Select(Path.GetFileName).OrderBy(n => n).ToArray());
+            Assert.Equal(new[] { "logo.bin", "menu.txt", "report(1).csv", "report(2).csv", "report.csv" }, Directory.GetFiles(Path.Combine(output, "Attachments")).Select(Path.GetFileName).OrderBy(n => n).ToArray());
             Assert.Contains("0 embedded files", Run("pdfdetach", "-list \"" + Path.Combine(output, "Inbox", "Quarterly report.pdf") + "\""));
+        }
+
+        [Fact]
+        public void Merge_with_attachments_option_keeps_the_folder_and_embeds_no_other_folders_files()
+        {
+            string output = Pst.Start(Pst.Write(Spec), "PDF", merge: true, attachments: true);
+            Convertion.create_html();
+            Assert.Equal(new[] { "logo.bin", "menu.txt", "report(1).csv", "report(2).csv", "report.csv" }, Directory.GetFiles(Path.Combine(output, "Attachments")).Select(Path.GetFileName).OrderBy(n => n).ToArray());
+            Assert.Contains("0 embedded files", Run("pdfdetach", "-list \"" + Path.Combine(output, "Sent Items.pdf") + "\""));
+        }
+
+        [Fact]
+        public void Merge_goes_on_past_an_empty_folder_when_an_attachments_folder_is_left()
+        {
+            string output = Pst.Start(Pst.Write(@"{""folders"": [{""name"": ""Inbox"", ""messages"": []},
+                {""name"": ""Sent Items"", ""messages"": [{""subject"": ""Sent figures"", ""from"": ""bob@example.com"", ""body"": ""Sent.""}]}]}"), "PDF", merge: true);
+            Directory.CreateDirectory(Path.Combine(output, "Attachments"));
+            Convertion.create_html();
+            Assert.Contains("Sent.", Run("pdftotext", "-raw \"" + Path.Combine(output, "Sent Items.pdf") + "\" -"));
         }
 
         [Fact]
@@ -83,6 +105,7 @@ namespace OutlookExport.Tests
             Assert.Contains("3 embedded files", embedded);
             Assert.Contains("Quarterly report of report.csv", embedded);
             Assert.Contains("Lunch of menu.txt", embedded);
+            Assert.Contains("2 embedded files", Run("pdfdetach", "-list \"" + Path.Combine(output, "Sent Items.pdf") + "\""));
             Assert.False(Directory.Exists(Path.Combine(output, "Inbox")));
             Assert.False(Directory.Exists(Path.Combine(output, "Attachments")));
         }

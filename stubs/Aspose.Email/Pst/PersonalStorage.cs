@@ -5,7 +5,7 @@ using Aspose.Email.Outlook;
 
 namespace Aspose.Email.Outlook.Pst
 {
-    public class PersonalStorage
+    public class PersonalStorage : IDisposable
     {
         readonly IntPtr file;
 
@@ -17,6 +17,11 @@ namespace Aspose.Email.Outlook.Pst
         public static PersonalStorage FromFile(string path)
         {
             return new PersonalStorage(Pff.Open(path));
+        }
+
+        public void Dispose()
+        {
+            Pff.Close(file);
         }
 
         // The IPM subtree ("Top of Personal Folders"): its node id ends the store's PidTagIpmSubTreeEntryId.

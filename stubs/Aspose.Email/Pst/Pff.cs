@@ -13,6 +13,7 @@ namespace Aspose.Email.Outlook.Pst
 
         [DllImport(Lib)] static extern int libpff_file_initialize(ref IntPtr file, ref IntPtr error);
         [DllImport(Lib)] static extern int libpff_file_open(IntPtr file, byte[] filename, int flags, ref IntPtr error);
+        [DllImport(Lib)] static extern int libpff_file_close(IntPtr file, ref IntPtr error);
         [DllImport(Lib)] static extern int libpff_file_get_message_store(IntPtr file, ref IntPtr item, ref IntPtr error);
         [DllImport(Lib)] static extern int libpff_file_get_item_by_identifier(IntPtr file, uint id, ref IntPtr item, ref IntPtr error);
         [DllImport(Lib)] static extern int libpff_item_get_identifier(IntPtr item, out uint id, ref IntPtr error);
@@ -53,6 +54,13 @@ namespace Aspose.Email.Outlook.Pst
             error = IntPtr.Zero;
             Ok(libpff_file_open(file, Encoding.UTF8.GetBytes(path + "\0"), 1, ref error), error);
             return file;
+        }
+
+        // Releases the PST file; libpff's close gives 0 when done.
+        internal static void Close(IntPtr file)
+        {
+            IntPtr error = IntPtr.Zero;
+            Ok(libpff_file_close(file, ref error), error);
         }
 
         internal static IntPtr MessageStore(IntPtr file)
