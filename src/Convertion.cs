@@ -44,12 +44,12 @@ namespace OutlookExport
                 global_var.tot_count = cnt;
                 global_var.total_emails = cnt;
                 global_var.tot_done = 0;
-                DirectoryInfo di = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG" + @"\" + global_var.pst_name);
-                DirectoryInfo di1 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG" + @"\" + global_var.pst_name + @"\Inbox");
-                DirectoryInfo di2 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG" + @"\" + global_var.pst_name + @"\Sent Items");
-                DirectoryInfo di3 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG" + @"\" + global_var.pst_name + @"\Drafts");
-                DirectoryInfo di4 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG" + @"\" + global_var.pst_name + @"\Outbox");
-                DirectoryInfo di5 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG" + @"\" + global_var.pst_name + @"\Deleted Items");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG" + @"\" + global_var.pst_name);
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG" + @"\" + global_var.pst_name + @"\Inbox");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG" + @"\" + global_var.pst_name + @"\Sent Items");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG" + @"\" + global_var.pst_name + @"\Drafts");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG" + @"\" + global_var.pst_name + @"\Outbox");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG" + @"\" + global_var.pst_name + @"\Deleted Items");
                 string path1 = global_var.output + global_var.output_name + @"\MSG" + @"\" + global_var.pst_name + @"\Inbox" + @"\";
                 string path2 = global_var.output + global_var.output_name + @"\MSG" + @"\" + global_var.pst_name + @"\Sent Items" + @"\";
                 string path3 = global_var.output + global_var.output_name + @"\MSG" + @"\" + global_var.pst_name + @"\Drafts" + @"\";
@@ -384,12 +384,12 @@ namespace OutlookExport
                 global_var.tot_count = cnt;
                 global_var.tot_done = 0;
 
-                DirectoryInfo di = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML" + @"\" + global_var.pst_name);
-                DirectoryInfo di1 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML" + @"\" + global_var.pst_name + @"\Inbox");
-                DirectoryInfo di2 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML" + @"\" + global_var.pst_name + @"\Sent Items");
-                DirectoryInfo di3 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML" + @"\" + global_var.pst_name + @"\Drafts");
-                DirectoryInfo di4 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML" + @"\" + global_var.pst_name + @"\Outbox");
-                DirectoryInfo di5 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML" + @"\" + global_var.pst_name + @"\Deleted Items");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML" + @"\" + global_var.pst_name);
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML" + @"\" + global_var.pst_name + @"\Inbox");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML" + @"\" + global_var.pst_name + @"\Sent Items");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML" + @"\" + global_var.pst_name + @"\Drafts");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML" + @"\" + global_var.pst_name + @"\Outbox");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML" + @"\" + global_var.pst_name + @"\Deleted Items");
                 string path1 = global_var.output + global_var.output_name + @"\EML" + @"\" + global_var.pst_name + @"\Inbox" + @"\";
                 string path2 = global_var.output + global_var.output_name + @"\EML" + @"\" + global_var.pst_name + @"\Sent Items" + @"\";
                 string path3 = global_var.output + global_var.output_name + @"\EML" + @"\" + global_var.pst_name + @"\Drafts" + @"\";
@@ -789,12 +789,12 @@ namespace OutlookExport
                 global_var.tot_count = cnt;
                 global_var.tot_done = 0;
 
-                DirectoryInfo di = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EMLX" + @"\" + global_var.pst_name);
-                DirectoryInfo di1 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EMLX" + @"\" + global_var.pst_name + @"\Inbox");
-                DirectoryInfo di2 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EMLX" + @"\" + global_var.pst_name + @"\Sent Items");
-                DirectoryInfo di3 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EMLX" + @"\" + global_var.pst_name + @"\Drafts");
-                DirectoryInfo di4 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EMLX" + @"\" + global_var.pst_name + @"\Outbox");
-                DirectoryInfo di5 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EMLX" + @"\" + global_var.pst_name + @"\Deleted Items");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EMLX" + @"\" + global_var.pst_name);
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EMLX" + @"\" + global_var.pst_name + @"\Inbox");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EMLX" + @"\" + global_var.pst_name + @"\Sent Items");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EMLX" + @"\" + global_var.pst_name + @"\Drafts");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EMLX" + @"\" + global_var.pst_name + @"\Outbox");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EMLX" + @"\" + global_var.pst_name + @"\Deleted Items");
                 string path1 = global_var.output + global_var.output_name + @"\EMLX" + @"\" + global_var.pst_name + @"\Inbox" + @"\";
                 string path2 = global_var.output + global_var.output_name + @"\EMLX" + @"\" + global_var.pst_name + @"\Sent Items" + @"\";
                 string path3 = global_var.output + global_var.output_name + @"\EMLX" + @"\" + global_var.pst_name + @"\Drafts" + @"\";
@@ -1190,7 +1190,7 @@ namespace OutlookExport
                 global_var.tot_count = cnt;
                 global_var.tot_done = 0;
 
-                DirectoryInfo di = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\VCF" + @"\" + global_var.pst_name);
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\VCF" + @"\" + global_var.pst_name);
                 string path = global_var.output + global_var.output_name + @"\VCF" + @"\" + global_var.pst_name + @"\";
                 int dup = 0;
                 if (global_var.tot_count != 0)
@@ -1277,7 +1277,7 @@ namespace OutlookExport
                 global_var.tot_count = cnt;
                 global_var.tot_done = 0;
 
-                DirectoryInfo di = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\ICS" + @"\" + global_var.pst_name);
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\ICS" + @"\" + global_var.pst_name);
                 string path = global_var.output + global_var.output_name + @"\ICS" + @"\" + global_var.pst_name + @"\";
                 int dup = 0;
                 FolderInfo folderInfo1 = pst.RootFolder.GetSubFolder("Calendar");
@@ -1392,12 +1392,12 @@ namespace OutlookExport
                 global_var.tot_count = cnt;
                 global_var.tot_done = 0;
 
-                DirectoryInfo di = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX" + @"\" + global_var.pst_name);
-                DirectoryInfo di1 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX" + @"\" + global_var.pst_name + @"\Inbox");
-                DirectoryInfo di2 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX" + @"\" + global_var.pst_name + @"\Sent Items");
-                DirectoryInfo di3 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX" + @"\" + global_var.pst_name + @"\Drafts");
-                DirectoryInfo di4 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX" + @"\" + global_var.pst_name + @"\Outbox");
-                DirectoryInfo di5 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX" + @"\" + global_var.pst_name + @"\Deleted Items");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX" + @"\" + global_var.pst_name);
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX" + @"\" + global_var.pst_name + @"\Inbox");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX" + @"\" + global_var.pst_name + @"\Sent Items");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX" + @"\" + global_var.pst_name + @"\Drafts");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX" + @"\" + global_var.pst_name + @"\Outbox");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX" + @"\" + global_var.pst_name + @"\Deleted Items");
                 string path1 = global_var.output + global_var.output_name + @"\MBOX" + @"\" + global_var.pst_name + @"\Inbox" + @"\";
                 string path2 = global_var.output + global_var.output_name + @"\MBOX" + @"\" + global_var.pst_name + @"\Sent Items" + @"\";
                 string path3 = global_var.output + global_var.output_name + @"\MBOX" + @"\" + global_var.pst_name + @"\Drafts" + @"\";
@@ -1626,12 +1626,12 @@ namespace OutlookExport
                 global_var.tot_count = cnt;
                 global_var.tot_done = 0;
 
-                DirectoryInfo di = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name);
-                DirectoryInfo di1 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Inbox");
-                DirectoryInfo di2 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Sent Items");
-                DirectoryInfo di3 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Drafts");
-                DirectoryInfo di4 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Outbox");
-                DirectoryInfo di5 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Deleted Items");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name);
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Inbox");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Sent Items");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Drafts");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Outbox");
+                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Deleted Items");
                 string path1 = global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Inbox" + @"\";
                 string merge_path_inbox = global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Inbox";
                 string path2 = global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Sent Items" + @"\";
@@ -1704,7 +1704,7 @@ namespace OutlookExport
                                                             string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
-                                                                DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                 string att_base = att_name;
                                                                 int att_dup = 0;
                                                                 while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -1718,7 +1718,7 @@ namespace OutlookExport
                                                             {
                                                                 if (global_var.merge)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + "(" + dup_cnt + ")" + " of " + att_name);
                                                                     attachment.Save(path1 + att_name);
                                                                     Convertion.attachment(Save_file_name, path1 + att_name);
@@ -1783,7 +1783,7 @@ namespace OutlookExport
                                                                 string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     string att_base = att_name;
                                                                     int att_dup = 0;
                                                                     while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -1797,7 +1797,7 @@ namespace OutlookExport
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
-                                                                        DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                        Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                         attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
                                                                         attachment.Save(path1 + att_name);
                                                                         Convertion.attachment(Save_file_name, path1 + att_name);
@@ -1858,7 +1858,7 @@ namespace OutlookExport
                                                             string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
-                                                                DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                 string att_base = att_name;
                                                                 int att_dup = 0;
                                                                 while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -1872,7 +1872,7 @@ namespace OutlookExport
                                                             {
                                                                 if (global_var.merge)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + att_name);
                                                                     attachment.Save(path1 + att_name);
                                                                     Convertion.attachment(Save_file_name, path1 + att_name);
@@ -1937,7 +1937,7 @@ namespace OutlookExport
                                                                 string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     string att_base = att_name;
                                                                     int att_dup = 0;
                                                                     while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -1951,7 +1951,7 @@ namespace OutlookExport
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
-                                                                        DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                        Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                         attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
                                                                         attachment.Save(path1 + att_name);
                                                                         Convertion.attachment(Save_file_name, path1 + att_name);
@@ -2055,7 +2055,7 @@ namespace OutlookExport
                                                             string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
-                                                                DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                 string att_base = att_name;
                                                                 int att_dup = 0;
                                                                 while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -2069,7 +2069,7 @@ namespace OutlookExport
                                                             {
                                                                 if (global_var.merge)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + "(" + dup_cnt + ")" + " of " + att_name);
                                                                     attachment.Save(path2 + att_name);
                                                                     Convertion.attachment(Save_file_name, path2 + att_name);
@@ -2134,7 +2134,7 @@ namespace OutlookExport
                                                                 string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     string att_base = att_name;
                                                                     int att_dup = 0;
                                                                     while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -2148,7 +2148,7 @@ namespace OutlookExport
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
-                                                                        DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                        Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                         attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
                                                                         attachment.Save(path2 + att_name);
                                                                         Convertion.attachment(Save_file_name, path2 + att_name);
@@ -2210,7 +2210,7 @@ namespace OutlookExport
                                                             string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
-                                                                DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                 string att_base = att_name;
                                                                 int att_dup = 0;
                                                                 while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -2224,7 +2224,7 @@ namespace OutlookExport
                                                             {
                                                                 if (global_var.merge)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + att_name);
                                                                     attachment.Save(path2 + att_name);
                                                                     Convertion.attachment(Save_file_name, path2 + att_name);
@@ -2290,7 +2290,7 @@ namespace OutlookExport
                                                                 string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     string att_base = att_name;
                                                                     int att_dup = 0;
                                                                     while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -2304,7 +2304,7 @@ namespace OutlookExport
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
-                                                                        DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                        Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                         attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
                                                                         attachment.Save(path2 + att_name);
                                                                         Convertion.attachment(Save_file_name, path2 + att_name);
@@ -2407,7 +2407,7 @@ namespace OutlookExport
                                                             string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
-                                                                DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                 string att_base = att_name;
                                                                 int att_dup = 0;
                                                                 while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -2421,7 +2421,7 @@ namespace OutlookExport
                                                             {
                                                                 if (global_var.merge)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + "(" + dup_cnt + ")" + " of " + att_name);
                                                                     attachment.Save(path3 + att_name);
                                                                     Convertion.attachment(Save_file_name, path3 + att_name);
@@ -2487,7 +2487,7 @@ namespace OutlookExport
                                                                 string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     string att_base = att_name;
                                                                     int att_dup = 0;
                                                                     while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -2501,7 +2501,7 @@ namespace OutlookExport
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
-                                                                        DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                        Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                         attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
                                                                         attachment.Save(path3 + att_name);
                                                                         Convertion.attachment(Save_file_name, path3 + att_name);
@@ -2563,7 +2563,7 @@ namespace OutlookExport
                                                             string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
-                                                                DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                 string att_base = att_name;
                                                                 int att_dup = 0;
                                                                 while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -2577,7 +2577,7 @@ namespace OutlookExport
                                                             {
                                                                 if (global_var.merge)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + att_name);
                                                                     attachment.Save(path3 + att_name);
                                                                     Convertion.attachment(Save_file_name, path3 + att_name);
@@ -2643,7 +2643,7 @@ namespace OutlookExport
                                                                 string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     string att_base = att_name;
                                                                     int att_dup = 0;
                                                                     while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -2657,7 +2657,7 @@ namespace OutlookExport
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
-                                                                        DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                        Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                         attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
                                                                         attachment.Save(path3 + att_name);
                                                                         Convertion.attachment(Save_file_name, path3 + att_name);
@@ -2760,7 +2760,7 @@ namespace OutlookExport
                                                             string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
-                                                                DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                 string att_base = att_name;
                                                                 int att_dup = 0;
                                                                 while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -2774,7 +2774,7 @@ namespace OutlookExport
                                                             {
                                                                 if (global_var.merge)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + "(" + dup_cnt + ")" + " of " + att_name);
                                                                     attachment.Save(path4 + att_name);
                                                                     Convertion.attachment(Save_file_name, path4 + att_name);
@@ -2840,7 +2840,7 @@ namespace OutlookExport
                                                                 string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     string att_base = att_name;
                                                                     int att_dup = 0;
                                                                     while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -2854,7 +2854,7 @@ namespace OutlookExport
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
-                                                                        DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                        Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                         attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
                                                                         attachment.Save(path4 + att_name);
                                                                         Convertion.attachment(Save_file_name, path4 + att_name);
@@ -2916,7 +2916,7 @@ namespace OutlookExport
                                                             string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
-                                                                DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                 string att_base = att_name;
                                                                 int att_dup = 0;
                                                                 while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -2930,7 +2930,7 @@ namespace OutlookExport
                                                             {
                                                                 if (global_var.merge)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + att_name);
                                                                     attachment.Save(path4 + att_name);
                                                                     Convertion.attachment(Save_file_name, path4 + att_name);
@@ -2996,7 +2996,7 @@ namespace OutlookExport
                                                                 string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     string att_base = att_name;
                                                                     int att_dup = 0;
                                                                     while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -3010,7 +3010,7 @@ namespace OutlookExport
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
-                                                                        DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                        Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                         attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
                                                                         attachment.Save(path4 + att_name);
                                                                         Convertion.attachment(Save_file_name, path4 + att_name);
@@ -3113,7 +3113,7 @@ namespace OutlookExport
                                                             string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
-                                                                DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                 string att_base = att_name;
                                                                 int att_dup = 0;
                                                                 while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -3127,7 +3127,7 @@ namespace OutlookExport
                                                             {
                                                                 if (global_var.merge)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + "(" + dup_cnt + ")" + " of " + att_name);
                                                                     attachment.Save(path5 + att_name);
                                                                     Convertion.attachment(Save_file_name, path5 + att_name);
@@ -3193,7 +3193,7 @@ namespace OutlookExport
                                                                 string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     string att_base = att_name;
                                                                     int att_dup = 0;
                                                                     while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -3207,7 +3207,7 @@ namespace OutlookExport
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
-                                                                        DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                        Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                         attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
                                                                         attachment.Save(path5 + att_name);
                                                                         Convertion.attachment(Save_file_name, path5 + att_name);
@@ -3269,7 +3269,7 @@ namespace OutlookExport
                                                             string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                             if (global_var.atchmnt_folder)
                                                             {
-                                                                DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                 string att_base = att_name;
                                                                 int att_dup = 0;
                                                                 while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -3283,7 +3283,7 @@ namespace OutlookExport
                                                             {
                                                                 if (global_var.merge)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + email.Subject + " of " + att_name);
                                                                     attachment.Save(path5 + att_name);
                                                                     Convertion.attachment(Save_file_name, path5 + att_name);
@@ -3349,7 +3349,7 @@ namespace OutlookExport
                                                                 string att_name = Path.GetFileName(attachment.LongFileName.Replace('\\', '/'));
                                                                 if (global_var.atchmnt_folder)
                                                                 {
-                                                                    DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                    Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                     string att_base = att_name;
                                                                     int att_dup = 0;
                                                                     while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
@@ -3363,7 +3363,7 @@ namespace OutlookExport
                                                                 {
                                                                     if (global_var.merge)
                                                                     {
-                                                                        DirectoryInfo att = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
+                                                                        Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
                                                                         attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + builder.ToString() + " of " + att_name);
                                                                         attachment.Save(path5 + att_name);
                                                                         Convertion.attachment(Save_file_name, path5 + att_name);
