@@ -1676,7 +1676,7 @@ namespace OutlookExport
                                             mail.HtmlBody = email.BodyHtml;
                                             mail.Subject = email.Subject;
                                             mail.From = email.SenderEmailAddress;
-                                            e_mail = email.DisplayTo.ToString();
+                                            e_mail = email.DisplayTo;
                                             mail.To.Add(email.DisplayTo);
                                             mail.Date = email.DeliveryTime;
                                             HtmlSaveOptions so = SaveOptions.DefaultHtml;
@@ -1830,7 +1830,7 @@ namespace OutlookExport
                                             mail.HtmlBody = email.BodyHtml;
                                             mail.Subject = email.Subject;
                                             mail.From = email.SenderEmailAddress;
-                                            e_mail = email.DisplayTo.ToString();
+                                            e_mail = email.DisplayTo;
                                             mail.To.Add(email.DisplayTo);
                                             mail.Date = email.DeliveryTime;
                                             HtmlSaveOptions so = SaveOptions.DefaultHtml;
@@ -2027,7 +2027,7 @@ namespace OutlookExport
                                             mail.HtmlBody = email.BodyHtml;
                                             mail.Subject = email.Subject;
                                             mail.From = email.SenderEmailAddress;
-                                            e_mail = email.DisplayTo.ToString();
+                                            e_mail = email.DisplayTo;
                                             mail.To.Add(email.DisplayTo);
                                             mail.Date = email.DeliveryTime;
                                             HtmlSaveOptions so = SaveOptions.DefaultHtml;
@@ -2181,7 +2181,7 @@ namespace OutlookExport
                                             mail.HtmlBody = email.BodyHtml;
                                             mail.Subject = email.Subject;
                                             mail.From = email.SenderEmailAddress;
-                                            e_mail = email.DisplayTo.ToString();
+                                            e_mail = email.DisplayTo;
                                             mail.To.Add(email.DisplayTo);
                                             mail.Date = email.DeliveryTime;
                                             HtmlSaveOptions so = SaveOptions.DefaultHtml;
@@ -2378,7 +2378,7 @@ namespace OutlookExport
                                             mail.HtmlBody = email.BodyHtml;
                                             mail.Subject = email.Subject;
                                             mail.From = email.SenderEmailAddress;
-                                            e_mail = email.DisplayTo.ToString();
+                                            e_mail = email.DisplayTo;
                                             mail.To.Add(email.DisplayTo);
                                             mail.Date = email.DeliveryTime;
                                             HtmlSaveOptions so = SaveOptions.DefaultHtml;
@@ -2534,7 +2534,7 @@ namespace OutlookExport
                                             mail.HtmlBody = email.BodyHtml;
                                             mail.Subject = email.Subject;
                                             mail.From = email.SenderEmailAddress;
-                                            e_mail = email.DisplayTo.ToString();
+                                            e_mail = email.DisplayTo;
                                             mail.To.Add(email.DisplayTo);
                                             mail.Date = email.DeliveryTime;
                                             HtmlSaveOptions so = SaveOptions.DefaultHtml;
@@ -2731,7 +2731,7 @@ namespace OutlookExport
                                             mail.HtmlBody = email.BodyHtml;
                                             mail.Subject = email.Subject;
                                             mail.From = email.SenderEmailAddress;
-                                            e_mail = email.DisplayTo.ToString();
+                                            e_mail = email.DisplayTo;
                                             mail.To.Add(email.DisplayTo);
                                             mail.Date = email.DeliveryTime;
                                             HtmlSaveOptions so = SaveOptions.DefaultHtml;
@@ -2887,7 +2887,7 @@ namespace OutlookExport
                                             mail.HtmlBody = email.BodyHtml;
                                             mail.Subject = email.Subject;
                                             mail.From = email.SenderEmailAddress;
-                                            e_mail = email.DisplayTo.ToString();
+                                            e_mail = email.DisplayTo;
                                             mail.To.Add(email.DisplayTo);
                                             mail.Date = email.DeliveryTime;
                                             HtmlSaveOptions so = SaveOptions.DefaultHtml;
@@ -3084,7 +3084,7 @@ namespace OutlookExport
                                             mail.HtmlBody = email.BodyHtml;
                                             mail.Subject = email.Subject;
                                             mail.From = email.SenderEmailAddress;
-                                            e_mail = email.DisplayTo.ToString();
+                                            e_mail = email.DisplayTo;
                                             mail.To.Add(email.DisplayTo);
                                             mail.Date = email.DeliveryTime;
                                             HtmlSaveOptions so = SaveOptions.DefaultHtml;
@@ -3240,7 +3240,7 @@ namespace OutlookExport
                                             mail.HtmlBody = email.BodyHtml;
                                             mail.Subject = email.Subject;
                                             mail.From = email.SenderEmailAddress;
-                                            e_mail = email.DisplayTo.ToString();
+                                            e_mail = email.DisplayTo;
                                             mail.To.Add(email.DisplayTo);
                                             mail.Date = email.DeliveryTime;
                                             HtmlSaveOptions so = SaveOptions.DefaultHtml;
