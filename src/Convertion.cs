@@ -1209,21 +1209,21 @@ namespace OutlookExport
                                 }
                                 try
                                 {
-                                    MapiContact email = (MapiContact)pst.ExtractMessage(messageInfo).ToMapiMessageItem();
+                                    MapiContact contact = (MapiContact)pst.ExtractMessage(messageInfo).ToMapiMessageItem();
                                     try
                                     {
-                                        if (File.Exists(path + email.NameInfo.DisplayName + ".vcf"))
+                                        if (File.Exists(path + contact.NameInfo.DisplayName + ".vcf"))
                                         {
                                             dup = 1;
-                                            while (File.Exists(path + email.NameInfo.DisplayName + "(" + dup + ")" + ".vcf"))
+                                            while (File.Exists(path + contact.NameInfo.DisplayName + "(" + dup + ")" + ".vcf"))
                                             {
                                                 dup++;
                                             }
-                                            email.Save(path + email.NameInfo.DisplayName + "(" + dup + ")" + ".vcf", ContactSaveFormat.VCard);
+                                            contact.Save(path + contact.NameInfo.DisplayName + "(" + dup + ")" + ".vcf", ContactSaveFormat.VCard);
                                         }
                                         else
                                         {
-                                            email.Save(path + email.NameInfo.DisplayName + ".vcf", ContactSaveFormat.VCard);
+                                            contact.Save(path + contact.NameInfo.DisplayName + ".vcf", ContactSaveFormat.VCard);
                                         }
                                         global_var.tot_done += 1;
                                         global_var.tot_count -= 1;
@@ -1231,14 +1231,14 @@ namespace OutlookExport
                                     catch (Exception ex)
                                     {
                                         StringBuilder builder = new StringBuilder();
-                                        foreach (char c in email.NameInfo.DisplayName)
+                                        foreach (char c in contact.NameInfo.DisplayName)
                                         {
                                             if ((c >= '0' && c <= '9') || (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || c == '.' || c == '_' || c == ' ' || c == '-')
                                             {
                                                 builder.Append(c);
                                             }
                                         }
-                                        email.Save(path + builder.ToString() + ".vcf", ContactSaveFormat.VCard);
+                                        contact.Save(path + builder.ToString() + ".vcf", ContactSaveFormat.VCard);
                                         global_var.tot_done += 1;
                                         global_var.tot_count -= 1;
                                     }
@@ -3412,9 +3412,9 @@ namespace OutlookExport
             }
         }
 
-        public static void mrg_pdf(string path1, string f_name)
+        public static void mrg_pdf(string folderPath, string f_name)
         {
-            string[] files = Directory.GetFiles(path1, "*.pdf");
+            string[] files = Directory.GetFiles(folderPath, "*.pdf");
             if (files.Count() == 0) return;
             Document document = new Document();
             FileStream merged = new FileStream(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\" + f_name + ".pdf", FileMode.Create);
@@ -3463,22 +3463,22 @@ namespace OutlookExport
             {
                 doc.SetPageSize(reader.GetPageSize(i));
                 doc.NewPage();
-                PdfContentByte cb1 = writer.DirectContent;
+                PdfContentByte cb = writer.DirectContent;
                 if (i == 1)
                 {
                     BaseFont font = BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.CP1252, false);
-                    cb1.SetFontAndSize(font, 9f);
-                    cb1.BeginText();
+                    cb.SetFontAndSize(font, 9f);
+                    cb.BeginText();
                     string text = "This pdf contains attachments - visit attachment tab!";
-                    cb1.ShowTextAligned(PdfContentByte.ALIGN_CENTER, text, 135f, 761, 0);
-                    cb1.EndText();
+                    cb.ShowTextAligned(PdfContentByte.ALIGN_CENTER, text, 135f, 761, 0);
+                    cb.EndText();
                 }
                 PdfImportedPage page = writer.GetImportedPage(reader, i);
                 int rotation = reader.GetPageRotation(i);
                 if (rotation == 90 || rotation == 270)
-                    cb1.AddTemplate(page, 0, -1.0F, 1.0F, 0, 0, reader.GetPageSizeWithRotation(i).Height);
+                    cb.AddTemplate(page, 0, -1.0F, 1.0F, 0, 0, reader.GetPageSizeWithRotation(i).Height);
                 else
-                    cb1.AddTemplate(page, 1.0F, 0, 0, 1.0F, 0, 0);
+                    cb.AddTemplate(page, 1.0F, 0, 0, 1.0F, 0, 0);
             }
 
             // Embed again the files the rewritten PDF already holds: imported pages don't carry them
@@ -3499,7 +3499,7 @@ namespace OutlookExport
             ms.Close();
             File.Delete(file_name);
         }
-        public static void mrg_attch(string path, string filePath)
+        public static void mrg_attch(string path, string folderPath)
         {
             if (!File.Exists(path + ".pdf")) return;
             if (File.Exists(tmp + "attachment.pdf")) File.Delete(tmp + "attachment.pdf");
@@ -3510,7 +3510,7 @@ namespace OutlookExport
             PdfWriter writer = PdfWriter.GetInstance(doc, ms);
             doc.Open();
             doc.AddDocListener(writer);
-            string[] files = Directory.GetFiles(filePath);
+            string[] files = Directory.GetFiles(folderPath);
             foreach (var file in files)
             {
                 // Load one of the attachment, may be non-PDF like .doc, .mov
