@@ -1705,13 +1705,7 @@ namespace OutlookExport
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                string att_base = att_name;
-                                                                int att_dup = 0;
-                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                {
-                                                                    att_dup++;
-                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                }
+                                                                att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                 attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
@@ -1784,13 +1778,7 @@ namespace OutlookExport
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    string att_base = att_name;
-                                                                    int att_dup = 0;
-                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                    {
-                                                                        att_dup++;
-                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                    }
+                                                                    att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
@@ -1859,13 +1847,7 @@ namespace OutlookExport
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                string att_base = att_name;
-                                                                int att_dup = 0;
-                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                {
-                                                                    att_dup++;
-                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                }
+                                                                att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                 attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
@@ -1938,13 +1920,7 @@ namespace OutlookExport
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    string att_base = att_name;
-                                                                    int att_dup = 0;
-                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                    {
-                                                                        att_dup++;
-                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                    }
+                                                                    att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
@@ -2056,13 +2032,7 @@ namespace OutlookExport
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                string att_base = att_name;
-                                                                int att_dup = 0;
-                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                {
-                                                                    att_dup++;
-                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                }
+                                                                att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                 attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
@@ -2135,13 +2105,7 @@ namespace OutlookExport
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    string att_base = att_name;
-                                                                    int att_dup = 0;
-                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                    {
-                                                                        att_dup++;
-                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                    }
+                                                                    att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
@@ -2211,13 +2175,7 @@ namespace OutlookExport
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                string att_base = att_name;
-                                                                int att_dup = 0;
-                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                {
-                                                                    att_dup++;
-                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                }
+                                                                att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                 attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
@@ -2291,13 +2249,7 @@ namespace OutlookExport
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    string att_base = att_name;
-                                                                    int att_dup = 0;
-                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                    {
-                                                                        att_dup++;
-                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                    }
+                                                                    att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
@@ -2408,13 +2360,7 @@ namespace OutlookExport
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                string att_base = att_name;
-                                                                int att_dup = 0;
-                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                {
-                                                                    att_dup++;
-                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                }
+                                                                att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                 attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
@@ -2488,13 +2434,7 @@ namespace OutlookExport
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    string att_base = att_name;
-                                                                    int att_dup = 0;
-                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                    {
-                                                                        att_dup++;
-                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                    }
+                                                                    att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
@@ -2564,13 +2504,7 @@ namespace OutlookExport
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                string att_base = att_name;
-                                                                int att_dup = 0;
-                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                {
-                                                                    att_dup++;
-                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                }
+                                                                att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                 attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
@@ -2644,13 +2578,7 @@ namespace OutlookExport
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    string att_base = att_name;
-                                                                    int att_dup = 0;
-                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                    {
-                                                                        att_dup++;
-                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                    }
+                                                                    att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
@@ -2761,13 +2689,7 @@ namespace OutlookExport
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                string att_base = att_name;
-                                                                int att_dup = 0;
-                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                {
-                                                                    att_dup++;
-                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                }
+                                                                att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                 attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
@@ -2841,13 +2763,7 @@ namespace OutlookExport
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    string att_base = att_name;
-                                                                    int att_dup = 0;
-                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                    {
-                                                                        att_dup++;
-                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                    }
+                                                                    att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
@@ -2917,13 +2833,7 @@ namespace OutlookExport
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                string att_base = att_name;
-                                                                int att_dup = 0;
-                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                {
-                                                                    att_dup++;
-                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                }
+                                                                att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                 attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
@@ -2997,13 +2907,7 @@ namespace OutlookExport
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    string att_base = att_name;
-                                                                    int att_dup = 0;
-                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                    {
-                                                                        att_dup++;
-                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                    }
+                                                                    att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
@@ -3114,13 +3018,7 @@ namespace OutlookExport
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                string att_base = att_name;
-                                                                int att_dup = 0;
-                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                {
-                                                                    att_dup++;
-                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                }
+                                                                att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                 attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
@@ -3194,13 +3092,7 @@ namespace OutlookExport
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    string att_base = att_name;
-                                                                    int att_dup = 0;
-                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                    {
-                                                                        att_dup++;
-                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                    }
+                                                                    att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
@@ -3270,13 +3162,7 @@ namespace OutlookExport
                                                             if (global_var.atchmnt_folder)
                                                             {
                                                                 Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                string att_base = att_name;
-                                                                int att_dup = 0;
-                                                                while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                {
-                                                                    att_dup++;
-                                                                    att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                }
+                                                                att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                 attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                             }
                                                             else if (!global_var.atchmnt_folder)
@@ -3350,13 +3236,7 @@ namespace OutlookExport
                                                                 if (global_var.atchmnt_folder)
                                                                 {
                                                                     Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments");
-                                                                    string att_base = att_name;
-                                                                    int att_dup = 0;
-                                                                    while (File.Exists(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name))
-                                                                    {
-                                                                        att_dup++;
-                                                                        att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
-                                                                    }
+                                                                    att_name = free_att_name(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\", att_name);
                                                                     attachment.Save(global_var.output + global_var.output_name + @"\PDF" + @"\" + global_var.pst_name + @"\Attachments" + @"\" + att_name);
                                                                 }
                                                                 else if (!global_var.atchmnt_folder)
@@ -3498,6 +3378,17 @@ namespace OutlookExport
             File.WriteAllBytes(path + ".pdf", ms.ToArray());
             ms.Close();
             File.Delete(file_name);
+        }
+        public static string free_att_name(string folder, string att_name)
+        {
+            string att_base = att_name;
+            int att_dup = 0;
+            while (File.Exists(folder + att_name))
+            {
+                att_dup++;
+                att_name = Path.GetFileNameWithoutExtension(att_base) + "(" + att_dup + ")" + Path.GetExtension(att_base);
+            }
+            return att_name;
         }
         public static void mrg_attch(string path, string folderPath)
         {
